@@ -1,0 +1,31 @@
+using medicine.AllInOne;
+using medicine.DataContext;
+using medicine.Models;
+using medicine.MVVM.ViewModel;
+using medicine.Printing.MelderaHandlePrint;
+using medicine.Resources;
+using medicine.Resources.Constants.Config;
+
+using Newtonsoft.Json;
+
+using QRCoder;
+
+using System.IO.Packaging;
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Threading;
+
+namespace medicine.Dialog
+{
+    /// <summary>
+    /// Mode the bill-detail dialog opens in. none is 0 and therefore the default; reordering
+    /// changes the stored numbers.
+    /// </summary>
+    public enum ViewBilldetalNhap
+    {
+        none,//edit
+        priceChange, //Đổi giá
+        payBill,// Thanh toán
+        payBillChietKhau //Thanh toán cả tiền và chiết khấu
+    }
+}
