@@ -19,7 +19,6 @@ using static System.Net.Mime.MediaTypeNames;
 using System.Text.Json;
 using System.Collections.ObjectModel;
 using medicine.MVVM.Model;
-using medicine.MVVM.ViewModel.ReportVM;
 
 
 namespace medicine

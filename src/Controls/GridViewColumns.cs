@@ -1,4 +1,4 @@
-using medicine.Convert;
+using medicine.Converters;
 using medicine.Resources;
 using System;
 using System.Collections.Generic;
@@ -48,7 +48,7 @@ namespace medicine.Controls
         public static readonly DependencyProperty ShowCheckboxColumnProperty =
             DependencyProperty.RegisterAttached("ShowCheckboxColumn",
             typeof(bool), typeof(GridViewColumns),
-            new UIPropertyMetadata(null));
+            new UIPropertyMetadata(false));
 
         [AttachedPropertyBrowsableForType(typeof(GridView))]
         public static object GetColumnsSource(DependencyObject obj)

@@ -1,13 +1,9 @@
-using medicine.AllInOne;
 
 using medicine.Dialog;
-using medicine.DotMatrix.BillForm;
 
 using medicine.MVVM.ViewModel;
 
-using medicine.Resources.Constants;
 
-using medicine.Resources.Constants.Config;
 
 using Newtonsoft.Json;
 

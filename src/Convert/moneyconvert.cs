@@ -3,7 +3,7 @@ using System.Globalization;
 using medicine.Resources;
 using System.Windows.Data;
 
-namespace medicine.Convert {
+namespace medicine.Converters {
     class MoneyConvert: IValueConverter {
         
         public object Convert(object value, Type targetType, object parameter, CultureInfo culture) {

@@ -44,16 +44,16 @@ namespace medicine.DataContext
                 {
                     if (data == null)
                     {
-                        using (NpgsqlConnection Connect = Connect())
+                        using (NpgsqlConnection connect = Connect())
                         {
-                            dataReturn = SqlMapper.Query<T>(Connect, sqlquerry);
+                            dataReturn = SqlMapper.Query<T>(connect, sqlquerry);
                         }
                     }
                     else
                     {
-                        using (NpgsqlConnection Connect = Connect())
+                        using (NpgsqlConnection connect = Connect())
                         {
-                            dataReturn = SqlMapper.Query<T>(Connect, sqlquerry, data);
+                            dataReturn = SqlMapper.Query<T>(connect, sqlquerry, data);
                         }
                     }
                     return true;

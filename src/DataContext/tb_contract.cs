@@ -8,7 +8,7 @@ using Dapper;
 namespace medicine.DataContext
 {
     // thông tin hợp đồng
-    public class tb_contract : INotifyPropertyChanged, medicine.filter
+    public class tb_contract : INotifyPropertyChanged, filter
     {
         public event PropertyChangedEventHandler PropertyChanged;
         protected void OnPropertyChanged([System.Runtime.CompilerServices.CallerMemberName] string name = null)

@@ -4,7 +4,6 @@ using medicine.MVVM;
 using medicine.MVVM.Model;
 using medicine.MVVM.View;
 using medicine.Resources;
-using medicine.Service;
 using Microsoft.Win32;
 using System;
 using System.Collections.Generic;

@@ -181,15 +181,23 @@ namespace medicine.Dialog
         public ICommand CommandExecute { get; set; }
         public ICommand CommandSelectAll
         {
-            get => new RelayCommand(obj =>
-            {
-            }, arg => true);
+            get => new RelayCommand(obj => setChecked(true), arg => true);
         }
         public ICommand CommandDeselectAll
         {
-            get => new RelayCommand(obj =>
+            get => new RelayCommand(obj => setChecked(false), arg => true);
+        }
+        /// <summary>
+        /// Ticks or unticks the rows the search shows. Query rows raise no change events, so Items
+        /// is set again for the list to read the ticks.
+        /// </summary>
+        private void setChecked(bool value)
+        {
+            foreach (IDictionary<string, object> row in Items)
             {
-            }, arg => true);
+                row["ischecked"] = value;
+            }
+            Items = new System.Collections.ObjectModel.ObservableCollection<dynamic>(Items);
         }
 
         public ICommand ExecuteColumnFilterCommand
@@ -198,31 +206,21 @@ namespace medicine.Dialog
             {
                 // obj là param được truyền từ Binding (Tên cột)
                 string columnName = obj as string;
-                var coloumns = Columns.Where(x => x.DisplayMember == columnName);
-                foreach (var item in coloumns)
-                {
-                    // The descriptors are shared with this grid, so the type change shows here
-                    // too.
-                    item.ColumnType = ColumnType.text;
-                }
-                MessageBox.Show("Mở Popup Lọc cho cột: " + columnName);
                 if (!string.IsNullOrEmpty(columnName))
                 {
-                    List<IDictionary<string, object>> dor = new List<IDictionary<string, object>>();
-                    foreach (var item in ItemsGoc)
+                    // One row per distinct value of the column; the ticked values filter the list,
+                    // and none ticked shows every row again.
+                    var values = ItemsGoc.Select(x => (x as IDictionary<string, object>)[columnName]).Distinct()
+                        .Select(v => (object)new { value = v }).ToList();
+                    PersonsViewModel Vmrepresent = new PersonsViewModel(new[]
                     {
-                        var person = item as IDictionary<string, object>;
-                        MessageBox.Show(person[columnName].ToString());
-                        dor.Add(new Dictionary<string, object> { { columnName, person[columnName] } });
-                    }
-
-
-                    // coloumns is a deferred query. ToArray runs it now and passes the same
-                    // descriptor objects to the nested dialog.
-                    PersonsViewModel Vmrepresent = new PersonsViewModel(Enumerable.ToArray(coloumns), dor, "id");
+                        new ColumnDescriptor { HeaderText = columnName, DisplayMember = "value", ColumnType = ColumnType.text }
+                    }, values, "value");
                     Vmrepresent.CommandExecute = new RelayCommand(obj2 =>
                     {
-                        MessageBox.Show("ok");
+                        object[] chosen = Vmrepresent.getSelecteds();
+                        Items = new System.Collections.ObjectModel.ObservableCollection<dynamic>(
+                            ItemsGoc.Where(x => chosen.Length == 0 || chosen.Contains((x as IDictionary<string, object>)[columnName])));
                         Vmrepresent.Close();
                     }, arg => true);
                     // Blocks until the nested dialog closes.

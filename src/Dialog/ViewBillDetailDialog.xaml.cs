@@ -1,10 +1,5 @@
-using medicine.AllInOne;
 using medicine.DataContext;
-using medicine.Models;
-using medicine.MVVM.ViewModel;
-using medicine.Printing.MelderaHandlePrint;
 using medicine.Resources;
-using medicine.Resources.Constants.Config;
 
 using Newtonsoft.Json;
 

@@ -20,6 +20,7 @@ using System.Windows.Forms;
 using System.Windows.Input;
 using MessageBox = System.Windows.MessageBox;
 using SaveFileDialog = Microsoft.Win32.SaveFileDialog;
+using Table = Spire.Doc.Table;
 
 namespace medicine.Dialog
 {
@@ -78,7 +79,7 @@ namespace medicine.Dialog
         public tb_report Report { get => _Report; set => SetProperty(ref _Report, value); }
         IEnumerable<object> datafromdatabase;
         Spire.Doc.Document document;
-        List<Document> docs = new List<Document>();
+        List<Spire.Doc.Document> docs = new List<Spire.Doc.Document>();
         List<String> names = new List<string>();
         List<XSSFWorkbook> xlss = new List<XSSFWorkbook>();
         List<KeyValuePair<string, string>> staticKeys = new List<KeyValuePair<string, string>>();

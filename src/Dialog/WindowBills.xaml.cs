@@ -1,4 +1,3 @@
-using medicine.Report;
 using SevenZip;
 using SimHub.BitmapDisplay.Core;
 using System.Windows;

@@ -1,6 +1,5 @@
 using Dapper;
 using medicine.DataContext;
-using MVVM.View;
 using medicine.MVVM;
 using medicine.Resources;
 using Npgsql;

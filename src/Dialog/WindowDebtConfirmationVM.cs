@@ -10,14 +10,11 @@ using System.Linq;
 using medicine.Controls;
 using medicine.Resources;
 using Newtonsoft.Json.Linq;
-using medicine.APIContext;
 using NPOI.XSSF.UserModel;
 using System.Windows.Input;
 using System.Windows.Controls;
 using medicine.Resources;
 using medicine.DataContext;
-using medicine.Printer;
-using medicine.Printer.Send;
 
 namespace medicine.Dialog
 {

@@ -1,6 +1,7 @@
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
+using medicine.MVVM;
 using Microsoft.Win32;
 using medicine.DataContext;
 using medicine.MVVM.Model;

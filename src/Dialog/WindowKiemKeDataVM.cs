@@ -8,12 +8,7 @@ using medicine.MVVM;
 using medicine.MVVM.Model;
 using medicine.Resources;
 using System.Windows.Input;
-using medicine.APIContext.Request;
-using medicine.APIContext;
-using medicine.APIContext.Respone;
 using medicine.Controls;
-using medicine.Printer.Send;
-using medicine.Printer;
 
 namespace medicine.Dialog
 {

@@ -60,11 +60,11 @@ namespace medicine.Dialog
                     {
                         // Header is written before its details. No transaction spans these writes,
                         // so a failure part way leaves the earlier rows in the target.
-                        npg.Execute(rp_insert, rp);
+                        npg.Execute(rp_insert, (object)rp);
 
                         foreach (var _rp in rp_detal)
                         {
-                            npg.Execute(rpdetal_insert, _rp);
+                            npg.Execute(rpdetal_insert, (object)_rp);
                         }
                     }
                 }

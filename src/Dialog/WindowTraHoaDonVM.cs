@@ -6,7 +6,6 @@ using System.Linq;
 using System.Resources;
 using System.Windows;
 using System.Windows.Input;
-using static medicine.Resources.Srcs;
 
 namespace medicine.Dialog
 {

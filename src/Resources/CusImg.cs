@@ -1,6 +1,5 @@
 using Dapper;
 using medicine.DataContext;
-using medicine.SYS;
 using QRCoder;
 using RestSharp;
 using System.Drawing;

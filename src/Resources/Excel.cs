@@ -77,6 +77,10 @@ namespace medicine.Resources
                 case CellType.Error: break;
             }
         }
+        public static string getCellString(ICell cell)
+        {
+            return getCellString(cell.Row, cell.ColumnIndex);
+        }
         /// <summary>
         /// A missing cell and any non-numeric, non-string cell both give "", so callers cannot tell
         /// an absent cell from an empty one.
@@ -140,7 +144,7 @@ namespace medicine.Resources
                     switch (cell.CellType)
                     {
                         case CellType.Unknown: return DateTime.MinValue;
-                        case CellType.Numeric: if (DateUtil.IsCellDateFormatted(cell)) return cell.DateCellValue; else return DateTime.MinValue;
+                        case CellType.Numeric: if (DateUtil.IsCellDateFormatted(cell)) return cell.DateCellValue ?? DateTime.MinValue; else return DateTime.MinValue;
                         case CellType.String: if (medicine.Resources.Date.tryConvertDatetime(cell.StringCellValue, out var dt)) return dt; else return DateTime.MinValue;
                         case CellType.Formula: return DateTime.MinValue;
                         case CellType.Blank: return DateTime.MinValue;

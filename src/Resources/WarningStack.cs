@@ -1,5 +1,4 @@
 using medicine.MVVM.Model;
-using medicine.UserControls;
 
 namespace medicine.Resources
 {

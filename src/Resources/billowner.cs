@@ -3,8 +3,6 @@ using medicine.DataContext;
 using Dapper;
 using RestSharp;
 using Newtonsoft.Json;
-using RestSharp.Serialization;
-using medicine.classs.print;
 using System.Net.NetworkInformation;
 using Npgsql;
 

@@ -105,4 +105,18 @@ namespace medicine.Resources
         public int invoiceType { get; set; }
         public string Errors { get; set; }
     }
+    public class invoicedetal
+    {
+        public string GroupID { get; set; }
+        public string GroupName { get; set; }
+        public string Code { get; set; }
+        public string Name { get; set; }
+        public string Unit { get; set; }
+        public decimal Quantity { get; set; }
+        public decimal Price { get; set; }
+        public int VATRate { get; set; }
+        public decimal VATAmount { get; set; }
+        public decimal Total { get; set; }
+        public decimal Amount { get; set; }
+    }
 }

@@ -23,7 +23,7 @@ namespace medicine.MVVM.Model
         /// Stays at SelectShowQr.init until the first init call detects a display. After that,
         /// detection never runs again.
         /// </summary>
-        public static SelectShowQr selectShowQr;
+        public static SelectShowQr selectShowQr = SelectShowQr.init;
         public static WindowShowQrBank QrBank = null;
         public static AX206Service aX206Service;
 

@@ -20,6 +20,11 @@ namespace medicine.MVVM.Model
         /// <summary>
         /// to hơn typec hiển thị tít phía dưới.
         /// </summary>
-        comipsv2
+        comipsv2,
+
+        /// <summary>
+        /// chưa dò màn hình
+        /// </summary>
+        init
     }
 }

@@ -1,6 +1,5 @@
 using medicine.DataContext;
 using medicine.Resources;
-using medicine.View.UCItem;
 using Microsoft.Win32;
 using NPOI.SS.UserModel;
 using NPOI.XSSF.UserModel;

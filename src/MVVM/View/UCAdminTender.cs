@@ -4,9 +4,7 @@ namespace medicine.MVVM.View
     using medicine.DataContext;
     using medicine.Dialog;
     using medicine.MVVM.Model;
-    using medicine.QuanLy;
     using medicine.Resources;
-    using medicine.Resources.Providers;
     using Microsoft.Win32;
     using NPOI.SS.UserModel;
     using NPOI.XSSF.UserModel;
@@ -251,16 +249,6 @@ namespace medicine.MVVM.View
             };
             // The list is loaded only here, so adding or importing tenders does not refresh it.
             tenders = tb_tender.DynamicTenders();
-        }
-    }
-    /// <summary>
-    /// Interaction logic for UCAdminThau.xaml
-    /// </summary>
-    public partial class UCAdminThau : UserControl
-    {
-        public UCAdminThau()
-        {
-            InitializeComponent();
         }
     }
 }

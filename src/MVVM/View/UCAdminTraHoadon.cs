@@ -5,7 +5,6 @@ namespace medicine.MVVM.View
     using medicine.MVVM.Model;
     using medicine.Properties;
     using medicine.Resources;
-    using medicine.Resources.Providers;
     using System.Windows;
     using System.Windows.Controls;
     /// <summary>

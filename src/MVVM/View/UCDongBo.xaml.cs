@@ -1,5 +1,4 @@
 using Dapper;
-using medicine.Helper;
 using Npgsql;
 using Spire.Doc;
 using Spire.Doc.Documents;

@@ -9,7 +9,6 @@ using medicine.Document;
 using System.Windows;
 using medicine.MVVM.View;
 using medicine.MVVM.Model;
-using medicine.Common;
 using System.IO;
 using System.Windows.Input;
 using System.Windows.Media;

@@ -1,7 +1,6 @@
 using medicine.DataContext;
 using medicine.MVVM.Model;
 using medicine.Resources;
-using medicine.Resources.Comon;
 using NPOI.SS.UserModel;
 using NPOI.XSSF.UserModel;
 using System;

@@ -1,0 +1,15 @@
+namespace medicine.Resources
+{
+    /// <summary>
+    /// config.txt: the database connection and the prescription service's host[:port].
+    /// </summary>
+    public class ApplicationConfigs
+    {
+        public string Host { get; set; }
+        public string Port { get; set; }
+        public string Database { get; set; }
+        public string UserId { get; set; }
+        public string Password { get; set; }
+        public string ApiHost { get; set; }
+    }
+}
