@@ -46,6 +46,10 @@ namespace SevenZip.Compression.LZMA
         // The SDK's decoder stops at outSize and reads only what it needs; inSize is not a bound.
         public void Code(Stream inStream, Stream outStream, long inSize, long outSize, ICodeProgress progress)
         {
+            if (outSize == 0)
+            {
+                return;
+            }
             using (var lzma = new LzmaStream(properties, inStream, -1, outSize))
             {
                 lzma.CopyTo(outStream);
