@@ -104,6 +104,7 @@ namespace medicine.Dialog
             // The window is kept so the save command can close it.
             WD = _wd;
             item = _it;
+            itemprice = new tb_itemprice() { itemid = _it.itemid };
         }
     }
 }

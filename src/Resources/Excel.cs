@@ -121,7 +121,7 @@ namespace medicine.Resources
                         case CellType.Unknown: return 0;
                         case CellType.Numeric: return cell.NumericCellValue;
                         case CellType.String: if (double.TryParse(cell.StringCellValue, out var val)) return val; else return 0;
-                        case CellType.Formula: return cell.BooleanCellValue ? 1 : 0;
+                        case CellType.Formula: return cell.CachedFormulaResultType == CellType.Numeric ? cell.NumericCellValue : (cell.CachedFormulaResultType == CellType.Boolean && cell.BooleanCellValue ? 1 : 0);
                         case CellType.Blank: return 0;
                         case CellType.Boolean: return cell.BooleanCellValue ? 1 : 0;
                         case CellType.Error: return 0;

@@ -135,26 +135,23 @@ namespace medicine.MVVM.View
                         return;
                     }
                 }
-                MessageBox.Show(wb.NumberOfSheets.ToString());
-                // Keys are looked up on row index 3. A missing key makes First throw, which stops
-                // the whole import before any data row is read. The index is the cell's position
-                // in the row's cell list, and it equals the column only when no header cells are
-                // skipped.
-                int itemid = sheet.GetRow(3).Cells.IndexOf(sheet.GetRow(3).Cells.First(x => Excel.getCellString(x) == "itemid"));
+                // Keys are looked up on row index 4, where the export writes them. A missing key
+                // makes First throw, which stops the whole import before any data row is read.
+                int itemid = sheet.GetRow(4).Cells.First(x => Excel.getCellString(x) == "itemid").ColumnIndex;
                 // The status column sits one past the last header cell. For example, headers
                 // ending at column 13 put statuses in column 14.
-                int colmax = 1 + sheet.GetRow(3).Cells.Max(x => x.ColumnIndex);
-                int itemcode = sheet.GetRow(3).Cells.IndexOf(sheet.GetRow(3).Cells.First(x => Excel.getCellString(x) == "itemcode"));
-                int itemname = sheet.GetRow(3).Cells.IndexOf(sheet.GetRow(3).Cells.First(x => Excel.getCellString(x) == "itemname"));
-                int itemunit = sheet.GetRow(3).Cells.IndexOf(sheet.GetRow(3).Cells.First(x => Excel.getCellString(x) == "itemunit"));
-                int tendercontracteffectivedate = sheet.GetRow(3).Cells.IndexOf(sheet.GetRow(3).Cells.First(x => Excel.getCellString(x) == "tendercontracteffectivedate"));
-                int tendercontractexpirydate = sheet.GetRow(3).Cells.IndexOf(sheet.GetRow(3).Cells.First(x => Excel.getCellString(x) == "tendercontractexpirydate"));
-                int tenderprice = sheet.GetRow(3).Cells.IndexOf(sheet.GetRow(3).Cells.First(x => Excel.getCellString(x) == "tenderprice"));
-                int tendercontract = sheet.GetRow(3).Cells.IndexOf(sheet.GetRow(3).Cells.First(x => Excel.getCellString(x) == "tendercontract"));
-                int tendertype = sheet.GetRow(3).Cells.IndexOf(sheet.GetRow(3).Cells.First(x => Excel.getCellString(x) == "tendertype"));
-                int tendernote = sheet.GetRow(3).Cells.IndexOf(sheet.GetRow(3).Cells.First(x => Excel.getCellString(x) == "tendernote"));
-                int tendercongbo = sheet.GetRow(3).Cells.IndexOf(sheet.GetRow(3).Cells.First(x => Excel.getCellString(x) == "tendercongbo"));
-                int tendermaib = sheet.GetRow(3).Cells.IndexOf(sheet.GetRow(3).Cells.First(x => Excel.getCellString(x) == "tendermaib"));
+                int colmax = 1 + sheet.GetRow(4).Cells.Max(x => x.ColumnIndex);
+                int itemcode = sheet.GetRow(4).Cells.First(x => Excel.getCellString(x) == "itemcode").ColumnIndex;
+                int itemname = sheet.GetRow(4).Cells.First(x => Excel.getCellString(x) == "itemname").ColumnIndex;
+                int itemunit = sheet.GetRow(4).Cells.First(x => Excel.getCellString(x) == "itemunit").ColumnIndex;
+                int tendercontracteffectivedate = sheet.GetRow(4).Cells.First(x => Excel.getCellString(x) == "tendercontracteffectivedate").ColumnIndex;
+                int tendercontractexpirydate = sheet.GetRow(4).Cells.First(x => Excel.getCellString(x) == "tendercontractexpirydate").ColumnIndex;
+                int tenderprice = sheet.GetRow(4).Cells.First(x => Excel.getCellString(x) == "tenderprice").ColumnIndex;
+                int tendercontract = sheet.GetRow(4).Cells.First(x => Excel.getCellString(x) == "tendercontract").ColumnIndex;
+                int tendertype = sheet.GetRow(4).Cells.First(x => Excel.getCellString(x) == "tendertype").ColumnIndex;
+                int tendernote = sheet.GetRow(4).Cells.First(x => Excel.getCellString(x) == "tendernote").ColumnIndex;
+                int tendercongbo = sheet.GetRow(4).Cells.First(x => Excel.getCellString(x) == "tendercongbo").ColumnIndex;
+                int tendermaib = sheet.GetRow(4).Cells.First(x => Excel.getCellString(x) == "tendermaib").ColumnIndex;
                 // Checks one row in order and writes either the first failure or the success text
                 // into the status column. A row is inserted only when every check passes.
                 Action<int> insertTendersExel = new Action<int>((rowindex) =>
@@ -208,9 +205,9 @@ namespace medicine.MVVM.View
                     }, true);
                     row.CreateCell(colmax).SetCellValue("Thêm mới thành công");
                 });
-                // Data rows start right below row index 3. LastRowNum is the zero-based index of
+                // Data rows start right below row index 4. LastRowNum is the zero-based index of
                 // the last row, so the bound is inclusive.
-                for (int rowindex = 4; rowindex <= sheet.LastRowNum; rowindex++)
+                for (int rowindex = 5; rowindex <= sheet.LastRowNum; rowindex++)
                 {
                     insertTendersExel(rowindex);
                 }

@@ -124,7 +124,7 @@ namespace medicine.MVVM.View.Danhmuc
                     ICell cell = null;
                     // The group and sale-type headers list the allowed codes and names, so whoever
                     // edits the sheet can see which values the import will accept.
-                    string[] TITLE = { "STT", "ID hàng hóa", $"Nhóm Code({string.Join(",", tb_itemtype.getitemtype().Select(x => x.itemtypecode))})", "Mã hàng hóa", "Barcode", $"Hình thức({string.Join(",", tb_itemselltype.getitemselltype().Select(x => x.itemselltypename))})", "Tên hàng hóa", "Số đăng ký", "Số quyết định (nếu có)", "Hoạt chất", "Hàm lượng", "Đường dùng", "Tags", "Hướng dẫn sử dụng", "Tên loại hàng hóa", "Đơn vị tính", "Nước sản xuất", "Hãng sản xuất", "Dạng bào chế", "Quy cách đóng gói", "Tuổi thọ", "Hoàn trả", "Ghi chú", "Mô tả", "Số TT 20","Hiển thị kê đơn", "Cảnh báo" };
+                    string[] TITLE = { "STT", "ID hàng hóa", $"Nhóm Code({string.Join(",", tb_itemtype.getitemtype().Select(x => x.itemtypecode))})", "Mã hàng hóa", "Barcode", $"Hình thức({string.Join(",", tb_itemselltype.getitemselltype().Select(x => x.itemselltypename))})", "Tên hàng hóa", "Số đăng ký", "Số quyết định (nếu có)", "Hoạt chất", "Hàm lượng", "Đường dùng", "Tags", "Hướng dẫn sử dụng", "Tên loại hàng hóa", "Đơn vị tính", "Nước sản xuất", "Hãng sản xuất", "Dạng bào chế", "Quy cách đóng gói", "Tuổi thọ", "Hoàn trả", "Ghi chú", "Mô tả", "Số TT 20","Hiển thị kê đơn", "Cảnh báo", "Kích hoạt" };
                     int indextitle = 0;
                     foreach (string t in TITLE)
                     {
@@ -135,7 +135,7 @@ namespace medicine.MVVM.View.Danhmuc
                     row = sheet1.CreateRow(4);
                     // These keys are what the import looks up by name, so column order may change
                     // but the spelling must match the keys the import reads.
-                    string[] TITLE_COL = { "stt", "itemid", "itemtypename", "itemcode", "itembarcode", "itemselltypeid", "itemname", "itemnumber", "decisionnumber", "itemproperties", "itemlevel", "itemuse", "itemtag", "itemusermanual", "it_itemtypename", "itemunit", "itemcountry", "itemcompany", "itemform", "itemwrap", "itemlifespan", "itemcanreturn", "itemnote", "itemcontent", "itemstt20","itemshow", "warning" };
+                    string[] TITLE_COL = { "stt", "itemid", "itemtypename", "itemcode", "itembarcode", "itemselltypeid", "itemname", "itemnumber", "decisionnumber", "itemproperties", "itemlevel", "itemuse", "itemtag", "itemusermanual", "it_itemtypename", "itemunit", "itemcountry", "itemcompany", "itemform", "itemwrap", "itemlifespan", "itemcanreturn", "itemnote", "itemcontent", "itemstt20","itemshow", "warning", "itemenable" };
                     indextitle = 0;
                     foreach (string t in TITLE_COL)
                     {
@@ -151,7 +151,7 @@ namespace medicine.MVVM.View.Danhmuc
                         // are written as their values joined by ";", because the import splits on
                         // ";" and matches by value, not by id. The boolean flags are written as 1
                         // or 0 so the import can read them back as numbers.
-                        object[] values = { i - 4, t.itemid, t.itemtypename, t.itemcode, t.itembarcode, t.itemselltypename, t.itemname, t.itemnumber, t.decisionnumber, t.itemproperties, t.itemlevel, t.itemuse, string.Join(";", itemtags.Where(x =>t.itemtag?.Contains(x.itemtagid)==true).Select(x=>x.itemtagvalue)), t.itemusermanual, t.it_itemtypename, t.itemunit, t.itemcountry, t.itemcompany, t.itemform, t.itemwrap, t.itemlifespan, t.itemcanreturn ? 1 : 0, t.itemnote, t.itemcontent, t.itemstt20,t.itemshow? 1:0, t.warning };
+                        object[] values = { i - 4, t.itemid, t.itemtypename, t.itemcode, t.itembarcode, t.itemselltypename, t.itemname, t.itemnumber, t.decisionnumber, t.itemproperties, t.itemlevel, t.itemuse, string.Join(";", itemtags.Where(x =>t.itemtag?.Contains(x.itemtagid)==true).Select(x=>x.itemtagvalue)), t.itemusermanual, t.it_itemtypename, t.itemunit, t.itemcountry, t.itemcompany, t.itemform, t.itemwrap, t.itemlifespan, t.itemcanreturn ? 1 : 0, t.itemnote, t.itemcontent, t.itemstt20,t.itemshow? 1:0, t.warning, t.itemenable ? 1 : 0 };
                         for (int v = 0; v < values.Length; v++)
                         {
                             Excel.setCellValue(row.CreateCell(v), values[v]);

@@ -230,7 +230,7 @@ namespace medicine.MVVM.View.Danhmuc
                                     };
                                     // Only updates that succeed get a result message. Inserted
                                     // rows and failed updates leave the result cell empty.
-                                    if (tb_represent.update(represent, false))
+                                    if (tb_represent.update(represent, true))
                                     {
                                         row.CreateCell(colmax).SetCellValue("Cập nhật thành công");
                                     }

@@ -209,10 +209,10 @@ namespace medicine.MVVM.View.Danhmuc
                     }
                     else
                     {
-                        var id_nvt = Excel.getCellNumber(row,USERID);
-                        // An ID of 0 means a new doctor. Rows with a blank name get no result text
-                        // and are left as they are.
-                        if (id_nvt == 0)
+                        bool hasid = Guid.TryParse(Excel.getCellString(row, USERID), out Guid id_nvt);
+                        // A row without a valid ID means a new doctor. Rows with a blank name get
+                        // no result text and are left as they are.
+                        if (!hasid)
                         {
                             var user_name = Excel.getCellString(row, USERNAME);
                             if (!string.IsNullOrWhiteSpace(user_name))
@@ -233,15 +233,15 @@ namespace medicine.MVVM.View.Danhmuc
                                 }
                             }
                         }
-                        // A positive ID means an update. The object built here does not carry that
-                        // ID, so whatever row updatewithmuti changes is decided by that method.
-                        if (id_nvt > 0)
+                        // A valid ID means an update of that doctor.
+                        if (hasid)
                         {
                             var user_name = Excel.getCellString(row, USERNAME);
                             if (!string.IsNullOrWhiteSpace(user_name))
                             {
                                 var u = new tb_user()
                                 {
+                                    userid = id_nvt,
                                     usercode = Excel.getCellString(row, USERCODE),
                                     username = user_name,
                                     userisdocter = true,

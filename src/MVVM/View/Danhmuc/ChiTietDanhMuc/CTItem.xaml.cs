@@ -162,17 +162,17 @@ namespace medicine.MVVM.View.Danhmuc.ChiTietDanhMuc
         }, arg => true);
         #endregion
         /// <summary>
-        /// The first sale unit and the first type are preselected, and doing so overwrites the IDs
-        /// on the incoming item. First() throws if either list is empty.
+        /// The item's own sale unit and type are preselected, or the first ones for a new item.
+        /// First() throws if either list is empty.
         /// </summary>
         public CTItemVM(Window _wd,tb_item _it)
         {
             Wd = _wd;
             Item = _it;
 			itemselltypes = tb_itemselltype.getitemselltype();
-			itemselltype = itemselltypes.First();
+			itemselltype = itemselltypes.FirstOrDefault(x => x.itemselltypeid == Item.itemselltypeid) ?? itemselltypes.First();
 			itemtypes = tb_itemtype.getitemtype();
-			itemtype = itemtypes.First();
+			itemtype = itemtypes.FirstOrDefault(x => x.itemtypeid == Item.itemtypeid) ?? itemtypes.First();
             itemtags = new ObservableCollection<tb_itemtag>(tb_itemtag.getAllTags());
             // Selected tags are rebuilt from the full tag list by ID. IDs on the item that are not
             // in that list are dropped.
