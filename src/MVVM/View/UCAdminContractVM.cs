@@ -255,7 +255,7 @@ namespace medicine.MVVM.View
                     t.contractid,
                     t.supplierid,
                     t.ct_decision,
-                    t.ct_decisiondate,
+                    t.ct_decisiondate?.ToString("dd/MM/yyyy"),
                     t.ct_suppliercode,
                     t.ct_suppliername,
                     t.ct_supplieraddress,
@@ -269,8 +269,8 @@ namespace medicine.MVVM.View
                     t.contractcode,
                     t.contractauthority,
                     t.contractcontent,
-                    t.contracteffectivedate,
-                    t.contractexpirydate,
+                    t.contracteffectivedate?.ToString("dd/MM/yyyy"),
+                    t.contractexpirydate?.ToString("dd/MM/yyyy"),
                     t.itemid,
                     t.ctd_matrungthau,
                     t.ctd_itemname,
@@ -485,6 +485,8 @@ namespace medicine.MVVM.View
                                         else
                                         {
                                             dynamic ct = new System.Dynamic.ExpandoObject();
+                                            ct.contracttypeid = 1;
+                                            ct.ctd_typeid = 1;
                                             ct.contractauthority = Excel.getCellString(r, contractauthority);
                                             ct.contractcontent = Excel.getCellString(r, contractcontent);
                                             ct.contractcode = Excel.getCellString(r, contractcode);

@@ -87,7 +87,7 @@ namespace medicine.MVVM.View
             {
                 row = sheet.CreateRow(index);
                 // STT counts from 1 because the first data row has index 5, so 5 - 4 = 1.
-                object[] cells = { index-4, item.tenderid, item.tendercontract, item.tendercontracteffectivedate, item.tendercontractexpirydate, item.tendertype, item.tendernote, item.tendercongbo, item.itemid,
+                object[] cells = { index-4, item.tenderid, item.tendercontract, item.tendercontracteffectivedate?.ToString("dd/MM/yyyy"), item.tendercontractexpirydate?.ToString("dd/MM/yyyy"), item.tendertype, item.tendernote, item.tendercongbo, item.itemid,
                                                         item.itemcode, item.itemname, item.itemunit, item.tenderprice, item.tendermaib};
                 for (int col = 0; col < cells.Length; col++)
                 {
