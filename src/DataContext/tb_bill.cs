@@ -682,18 +682,18 @@ namespace medicine.DataContext
             // The item list and the remembered prices are read once and searched for every line.
             var lstitem = getItemBan();
             var listprice = Resources.rememberPrice.GetLastPrice(Guid.Empty);
-            // Needs at least one dcCore bill with syncid above zero, because First() throws on an
-            // empty result.
+            // The newest dcCore bill with syncid above zero is the last one synced; with none yet
+            // (first run) the empty Guid is used, so every bill of dcbanhang is taken.
             var sql = "select billid from tb_bill WHERE syncid > 0 order by billid desc limit 1";
             IEnumerable<tb_bill> billsgetSync;
             using (NpgsqlConnection dcCore = medicine.DataContext.dcCore.Connect())
             {
                 billsgetSync = dcCore.Query<tb_bill>(sql);
             }
-            sql = "select * from tb_bill where billid in ('019d625b-5362-7d6f-8fa9-6ab981c6429a','019d6257-b470-7792-9aa3-ad6d5390f391');";
+            sql = "select * from tb_bill where billid > @maxbillid;";
             var parameter = new DynamicParameters();
             if (billsgetSync != null)
-                parameter.Add("maxbillid", billsgetSync.First().billid);
+                parameter.Add("maxbillid", billsgetSync.Select(x => x.billid).FirstOrDefault());
             else
                 return new List<tb_bill>();
             using (NpgsqlConnection db = medicine.DataContext.dcbanhang.Connect())
@@ -899,7 +899,7 @@ namespace medicine.DataContext
         }
         public static IEnumerable<tb_storedetal> GetStoredetalDangCon()
         {
-            string sql = "SELECT * FROM tb_storedetal where sd_contractdataid = 0;";
+            string sql = "SELECT * FROM tb_storedetal where sd_contractdataid = '00000000-0000-0000-0000-000000000000';";
             using (NpgsqlConnection db = medicine.DataContext.dcbanhang.Connect())
             {
                 var response = db.Query<tb_storedetal>(sql);
@@ -1511,7 +1511,7 @@ namespace medicine.DataContext
             // sums give net figures. "= ... is not true" keeps lines whose contractdataid is null
             // as well as those differing from the all-zero GUID. The rows are dynamic, so callers
             // read the column names written here.
-            string sql = "select billid, to_char(billdate, 'DD/MM/yyyy hh:mm:ss') billdate, billbuyer, billusername, billtypeid, warehouseid, billdetalid, billdetalitemid, billdetalitemname, billdetalitemunit, case billtypeid when 1 then billdetalitemquantity else 0 - billdetalitemquantity end billdetalitemquantity, billdetalitemprice, case billtypeid when 1 then billdetalitemtotalamount else 0::money - billdetalitemtotalamount end billdetalitemtotalamount, contractdataid, invoice from tb_bill join tb_billdetal using (billid) where billtypeid in (1,2) and contractdataid  = '00000000-0000-0000-0000-000000000000' is not true  and billdate >= @begin and billdate < @end ORDER BY billid;";
+            string sql = "select billid, to_char(billdate, 'DD/MM/yyyy hh24:mi:ss') billdate, billbuyer, billusername, billtypeid, warehouseid, billdetalid, billdetalitemid, billdetalitemname, billdetalitemunit, case billtypeid when 1 then billdetalitemquantity else 0 - billdetalitemquantity end billdetalitemquantity, billdetalitemprice, case billtypeid when 1 then billdetalitemtotalamount else 0::money - billdetalitemtotalamount end billdetalitemtotalamount, contractdataid, invoice from tb_bill join tb_billdetal using (billid) where billtypeid in (1,2) and contractdataid  = '00000000-0000-0000-0000-000000000000' is not true  and billdate >= @begin and billdate < @end ORDER BY billid;";
             using (NpgsqlConnection db = new NpgsqlConnection($"Host={System.Windows.Application.Current.Properties["Host"]};Port={System.Windows.Application.Current.Properties["Port"]};Database={System.Windows.Application.Current.Properties["Database"]};User Id={System.Windows.Application.Current.Properties["UserId"]};Password={System.Windows.Application.Current.Properties["Password"]};Pooling=false"))
             {
                 var response = db.Query(sql, new { begin = begin, end = end });
