@@ -496,3 +496,9 @@ VALUES ('admin', 'admin', 1, false, 'Quản trị');
 -- First warehouse, visible to every user.
 INSERT INTO tb_warehouse (warehousecode, warehousename, userids)
 VALUES ('KHO1', 'Kho chính', '{}');
+
+-- Catalog lookups that no screen fills: the item dialog preselects the first sell type and type,
+-- and the doctor dialog the first group. Sell type 1 marks purchase lines payable.
+INSERT INTO tb_itemselltype (itemselltypeid, itemselltypename) VALUES (1, 'Bán lẻ');
+INSERT INTO tb_itemtype (itemtypeid, itemtypecode, itemtypename) VALUES (1, 'THUOC', 'Thuốc');
+INSERT INTO tb_group (groupname, groupcode) VALUES ('Khoa khám bệnh', 'KKB');
