@@ -156,13 +156,13 @@ namespace medicine.DataContext
             // One statement inserts the header and its detail lines. Expected stock per
             // (storedetalid, itemid) starts from the counted quantity of the latest count with
             // status 3 dated before @bill_kiemkeusedate. To that it adds net bill quantities dated
-            // after that count and before the new date: types 2, 3, 7 and 8 add, and types 1 and 4
+            // after that count and before the new date: types 2, 3 and 8 add, and types 1, 4 and 7
             // subtract. Without such a count, every earlier bill is summed from zero. The full
             // join keeps items found on only one side, and COALESCE treats the missing side as 0.
             // Example: counted 10, bills adding 5 and removing 3 give 12.
             var sql = @"with inskiemkle as (INSERT INTO tb_bill_kiemke(dm_billstatusid, userid, bill_kiemkeusedate)  VALUES(@dm_billstatusid, @userid, @bill_kiemkeusedate) returning bill_kiemkeid) INSERT INTO tb_billdetal_kiemke(bill_kiemkeid, storedetalid, itemid, soluong_tonkho) select bill_kiemkeid, storedetalid, itemid, soluong_tonkho from (with kiemke as ( select storedetalid, itemid, soluong_thucte, bill_kiemkeusedate from tb_billdetal_kiemke join
 (select * from tb_bill_kiemke where bill_kiemkeusedate < @bill_kiemkeusedate and dm_billstatusid = 3 order by bill_kiemkeusedate desc limit 1) k using (bill_kiemkeid)), tong as (select billdetalstoredetalid storedetalid, billdetalitemid
-itemid, sum(case when billtypeid in (2,3,7,8) then billdetalitemquantity else 0 - billdetalitemquantity end) billdetalitemquantity from tb_bill join tb_billdetal using (billid) where billtypeid in (1,2,3,4,7,8) and
+itemid, sum(case when billtypeid in (2,3,8) then billdetalitemquantity else 0 - billdetalitemquantity end) billdetalitemquantity from tb_bill join tb_billdetal using (billid) where billtypeid in (1,2,3,4,7,8) and
 billdate < @bill_kiemkeusedate and case when exists(select 1  from  kiemke limit 1) then billdate > (select bill_kiemkeusedate from kiemke limit 1) else true end group by billdetalstoredetalid, billdetalitemid)
 select storedetalid,itemid, sum(COALESCE(soluong_thucte,0) + COALESCE(billdetalitemquantity,0)) soluong_tonkho from kiemke full join tong using
 (storedetalid, itemid) group by itemid, storedetalid order by itemid) sd join inskiemkle on true returning bill_kiemkeid;";

@@ -302,7 +302,7 @@ namespace medicine.Dialog
                         foreach (var reportdetal in Report.reportdetals.Where(x => x.reportdetaltype == 3))
                         {
                             var insidedatas = dcCore.connectDB.Query(reportdetal.reportdetasql, dynamicdata);//từ sql
-                            if (insidedatas.Count() == 0) break;
+                            if (insidedatas.Count() == 0) continue;
                             Section section = doc.Sections[0];
                             //Tìm chuỗi文本
                             TextSelection textSelection = doc.FindString(reportdetal.textfind, true, true);
@@ -424,7 +424,7 @@ namespace medicine.Dialog
             foreach (var item in staticKeys)
             {
                 bool dou = false;
-                for (int j = 0; j < sheet1.LastRowNum; j++)
+                for (int j = 0; j <= sheet1.LastRowNum; j++)
                 {
                     if (dou) break;
                     var row = sheet1.GetRow(j);
@@ -662,7 +662,7 @@ namespace medicine.Dialog
                 foreach (var reportdetal in Report.reportdetals.Where(x => x.reportdetaltype == 3))
                 {
                     var insidedatas = dcCore.connectDB.Query(reportdetal.reportdetasql, dynamicdata);//từ sql
-                    if (insidedatas.Count() == 0) break;
+                    if (insidedatas.Count() == 0) continue;
                     Section section = doc.Sections[0];
                     //Tìm chuỗi文本
                     TextSelection textSelection = doc.FindString(reportdetal.textfind, true, true);
@@ -761,7 +761,7 @@ namespace medicine.Dialog
                         {
                             if (reportdetal.textreplace.StartsWith("bangchu_"))
                             {
-                                staticKeys.Add(new KeyValuePair<string, string>(reportdetal.textfind, Resources.Money.AmountInWords(Convert.ToInt32(newdata1.ElementAt(i).Value))));
+                                staticKeys.Add(new KeyValuePair<string, string>(reportdetal.textfind, Resources.Money.AmountInWords(Convert.ToInt64(newdata1.ElementAt(i).Value))));
                             }
                             else
                             {
@@ -774,39 +774,36 @@ namespace medicine.Dialog
                 InputStream stream = new ByteArrayInputStream(Report.reportvalue);
                 XSSFWorkbook Workbook = new XSSFWorkbook(stream);
                 ISheet sheet1 = Workbook.GetSheetAt(0);
-                foreach (var reportdetal in Report.reportdetals.Where(x => x.reportdetaltype == 3))
+                foreach (var item in staticKeys)
                 {
-                    foreach (var item in staticKeys)
+                    bool dou = false;
+                    for (int j = 0; j <= sheet1.LastRowNum; j++)
                     {
-                        bool dou = false;
-                        for (int j = 0; j < sheet1.LastRowNum; j++)
-                        {
-                            if (dou) break;
-                            var row = sheet1.GetRow(j);
-                            if (row != null)
-                                foreach (var cell in row.Cells)
-                                {
-                                    if (cell != null)
-                                        if (cell.CellType == CellType.String)
-                                            if (cell.StringCellValue.Contains(item.Key))
-                                            {
-                                                cell.SetCellValue(cell.StringCellValue.Replace(item.Key, item.Value));
-                                                dou = true;
-                                                break;
-                                            }
-                                }
-                        }
-
+                        if (dou) break;
+                        var row = sheet1.GetRow(j);
+                        if (row != null)
+                            foreach (var cell in row.Cells)
+                            {
+                                if (cell != null)
+                                    if (cell.CellType == CellType.String)
+                                        if (cell.StringCellValue.Contains(item.Key))
+                                        {
+                                            cell.SetCellValue(cell.StringCellValue.Replace(item.Key, item.Value));
+                                            dou = true;
+                                            break;
+                                        }
+                            }
                     }
 
-
-
+                }
+                foreach (var reportdetal in Report.reportdetals.Where(x => x.reportdetaltype == 3))
+                {
                     IEnumerable<object> datas2;
                     using (var conn = dcCore.Connect())
                     {
                         datas2 = conn.Query(reportdetal.reportdetasql, dynamicdata);//từ sql
                     }
-                    if (datas2.Count() == 0) break;
+                    if (datas2.Count() == 0) continue;
                     IRow rowname = sheet1.GetRow(Report.reportrowformat);
                     var cellStyles = new ICellStyle[rowname.LastCellNum];
                     var cellTitles = new ICell[rowname.LastCellNum];

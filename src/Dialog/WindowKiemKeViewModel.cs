@@ -56,11 +56,12 @@ namespace medicine.Dialog
                     arg2 => select.Time != DateTime.MinValue
                     );
                 select.init();
-                // The insert and the reload happen only when a date was confirmed. The reload uses
-                // the same filter 1 as the constructor.
+                // The insert and the reload happen only when a date was confirmed. The new count's
+                // id is kept, so it opens with its lines. The reload uses the same filter 1 as the
+                // constructor.
                 if (select.WD.DialogResult.Value)
                 {
-                    tb_bill_kiemke.insertKiemke(kiemke);
+                    kiemke.bill_kiemkeid = tb_bill_kiemke.insertKiemke(kiemke).bill_kiemkeid;
                     kiemkes = tb_bill_kiemke.selectkiemke(1);
                 }
             },
@@ -71,8 +72,9 @@ namespace medicine.Dialog
         {
             get => new RelayCommand(obj =>
             {
+                // Type 12 fills and saves the report in the constructor, with the count's fields as
+                // parameters.
                 WindowBaoCaoChiTietVM windowBaoCaoChiTietVM = new WindowBaoCaoChiTietVM(tb_report.getReportByTypeID(12), kiemke);
-                windowBaoCaoChiTietVM.init();
             },
             arg => kiemke != null);
         }
