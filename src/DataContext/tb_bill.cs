@@ -139,12 +139,12 @@ namespace medicine.DataContext
                     billchange = 0;
                 }
                 // With "Tiền mặt", the cleared text sets billcash to 0 and the billcash setter
-                // recomputes billchange. The assignment below then overwrites billchange last.
+                // recomputes billchange. The assignment below sets it again by the same rule.
                 if (value == "Tiền mặt")
                 {
                     khachtraString = "";
                     billtransfer = 0;
-                    billchange = billtotalamount - billcash;
+                    billchange = billcash - billtotalamount;
                 }
             }
         }
@@ -965,14 +965,15 @@ namespace medicine.DataContext
         /// <summary>
         /// Inserts a sale (type 1) or a type-2 bill with its lines, and moves the referenced
         /// batches' remaining quantity in the same statement. Any other billtypeid shows a message
-        /// box and returns null without touching the database.
+        /// box and returns no rows without touching the database; a failed statement also returns
+        /// no rows, which the callers (rs.Any()) report as not saved.
         /// </summary>
         public static IEnumerable<tb_billdetal> insertBillBanHang(tb_bill bill, List<tb_billdetal> billdetals)
         {
             if (!(new int[] { 1, 2 }).Contains(bill.billtypeid))
             {
                 System.Windows.MessageBox.Show("Không đúng loại bill!!!!");
-                return null;
+                return Enumerable.Empty<tb_billdetal>();
             }
             // These arrays come from the billdetals argument, not from bill.billdetals. The SQL
             // unnests them side by side, so they share one order and length.
@@ -1028,7 +1029,7 @@ namespace medicine.DataContext
             {
                 return result;
             }
-            return null;
+            return Enumerable.Empty<tb_billdetal>();
         }
 
         /// <summary>

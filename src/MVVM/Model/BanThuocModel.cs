@@ -80,7 +80,7 @@ namespace medicine.MVVM.Model
                 {
                     // warehouseid must be set before an item is picked, because it limits the
                     // batch lookup.
-                    storedetals = tb_storedetal.getStore(value.itemid, warehouseid).ToList();
+                    storedetals = tb_storedetal.getStore(value.itemid, warehouseid)?.ToList() ?? new List<tb_storedetal>();
                     // Totals the quantity already on this bill for each batch. The query is lazy,
                     // so it is re-run against billdetals on every outer pass.
                     var GroupBy = this.billdetals?.GroupBy(x => x.billdetalstoredetalid).Select(y => new tb_storedetal()
@@ -445,8 +445,17 @@ namespace medicine.MVVM.Model
                 return;
 
             }
-            // With neither one found, QR codes go to the 7-inch monitor.
+            // With neither one found, QR codes go to the 7-inch monitor: a window on the second
+            // screen when there is one.
             selectShowQr = SelectShowQr.monitor7inch;
+            QrBank = new WindowShowQrBank();
+            var screen = WpfScreen.AllScreens().FirstOrDefault(x => !x.IsPrimary);
+            if (screen != null)
+            {
+                QrBank.Left = screen.WorkingArea.Left;
+                QrBank.Top = screen.WorkingArea.Top;
+            }
+            QrBank.Show();
         }
     }
 }

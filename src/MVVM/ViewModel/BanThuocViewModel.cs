@@ -261,11 +261,13 @@ namespace medicine.MVVM.ViewModel
                     {
                         item = getitem.First();
                         // This loads every stock batch of the item in this warehouse. funAddItem
-                        // clears this list afterwards, so it is reloaded for each medicine.
-                        storedetals = tb_storedetal.getStore(item.itemid, warehouseid).ToList();
+                        // clears this list afterwards, so it is reloaded for each medicine. With
+                        // no stock, the item setter above has already cleared item.
+                        storedetals = tb_storedetal.getStore(getitem.First().itemid, warehouseid)?.ToList();
                         if (storedetals == null)
                         {
-                            // This path builds a placeholder item at price 0, labelled "Unknow".
+                            // This path builds a placeholder item at price 0, labelled "Unknow",
+                            // and goes on to the next medicine.
                             var s = new tb_item()
                             {
                                 itemcanreturn = true,
@@ -275,6 +277,7 @@ namespace medicine.MVVM.ViewModel
                                 itemunit = it.serviceunit,
                             };
                             funAddItem(s, (int)it.thuoc_soluong);
+                            continue;
                         }
                         else
                         {
@@ -616,7 +619,7 @@ namespace medicine.MVVM.ViewModel
             }
             // This clear empties the list the caller loaded. The prescription loop reloads it for
             // each medicine.
-            storedetals.Clear();
+            storedetals?.Clear();
             storedetal = null;
             // Called directly so that the totals and QR state also refresh after in-place merges,
             // which raise no collection event.
@@ -908,7 +911,8 @@ namespace medicine.MVVM.ViewModel
                 Window wd2 = arr[1] as Window;
                 bill.invoicebanknumber = bankSelect.banknumber;
                 bill.invoicebankcode = bankSelect.bankcode;
-                wd2?.Close();
+                // Setting DialogResult closes the dialog and makes ShowDialog below return true.
+                wd2.DialogResult = true;
             }, arg => true));
             wd.DataContext = vm;
             // The sale is saved only when the dialog returns true. The whole total is recorded as

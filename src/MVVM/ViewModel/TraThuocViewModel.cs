@@ -237,6 +237,7 @@ namespace medicine.MVVM.ViewModel
             // constructor stay attached.
             bill = new tb_bill();
             bill.warehouseid = warehouseid;
+            bill.billtypeid = 1;
             billReturn = new tb_bill();
             billReturn.warehouseid = warehouseid;
             billdetals.Clear();
@@ -429,6 +430,9 @@ namespace medicine.MVVM.ViewModel
             billReturn.billusername = Account.accountName;
             billReturn.billtypeid = 2;
             billReturn.invoicepaymethod = "Tiền mặt";
+            // Setting the method cleared the cash, which is the return total (see
+            // BilldetalsReturn_CollectionChanged).
+            billReturn.billcash = billReturn.billtotalamountvat;
 
             IEnumerable<tb_billdetal> ck;
             if (bill.invoicepaymethod == "Chuyển khoản")
@@ -619,7 +623,8 @@ namespace medicine.MVVM.ViewModel
                         WindowPrinterpriview window = new WindowPrinterpriview(docBill, true, 1);
                         window.ShowDialog();
                     }
-                    loadNew();
+                    // The QR is taken off the customer display, as CancelItems does, before loadNew.
+                    CancelItemsExec(null);
                     #endregion
                 }
                 #endregion
@@ -648,7 +653,7 @@ namespace medicine.MVVM.ViewModel
                     Window windowBank = values[1] as Window;
                     bill.invoicebanknumber = tb.banknumber;
                     bill.invoicebankcode = tb.bankcode;
-                    windowBank?.Close();
+                    windowBank.DialogResult = true;
                 }, arg => true));
                 window.DataContext = dataContext;
                 if (window.ShowDialog().Value)
@@ -693,7 +698,7 @@ namespace medicine.MVVM.ViewModel
                             WindowPrinterpriview window2 = new WindowPrinterpriview(docBill, true, 1);
                             window2.ShowDialog();
                         }
-                        loadNew();
+                        CancelItemsExec(null);
                         #endregion
                     }
                     #endregion
