@@ -49,9 +49,9 @@ namespace PrescriptionService
                 ctx = listener.EndGetContext(ar);
                 listener.BeginGetContext(OnRequest, null);
             }
-            catch (Exception) when (!listener.IsListening)
+            catch (Exception)
             {
-                return;
+                return; // stopped
             }
             int status = 200;
             string body;
