@@ -108,6 +108,7 @@ namespace medicine
             Application.Current.Properties.Add("UserId", appConfig.UserId);
             Application.Current.Properties.Add("Password", appConfig.Password);
             Application.Current.Properties.Add("ApiHost", appConfig.ApiHost);
+            if (!string.IsNullOrEmpty(appConfig.EinvoiceHost)) einvoice.host = appConfig.EinvoiceHost;
 
             var props = Application.Current.Properties;
             // Both connections use the same values. connectString turns pooling off. connectDB

@@ -269,6 +269,19 @@ CREATE TABLE tb_storedetal (
     sd_itemlockquantity       double precision DEFAULT 0
 );
 
+-- A batch owns itself: the purchase insert leaves storedetal_ownerid out, and returns, transfers
+-- and sync find a batch's lines through it (tb_billdetal.getBilldetalReturnByBillid).
+CREATE FUNCTION tb_storedetal_owner() RETURNS trigger
+LANGUAGE plpgsql
+AS $$
+BEGIN
+    NEW.storedetal_ownerid := COALESCE(NEW.storedetal_ownerid, NEW.storedetalid);
+    RETURN NEW;
+END
+$$;
+CREATE TRIGGER tb_storedetal_owner BEFORE INSERT ON tb_storedetal
+    FOR EACH ROW EXECUTE FUNCTION tb_storedetal_owner();
+
 -- Bills. billtypeid: 1 sale, 2 customer return, 3 purchase, 4 return to supplier, 5 payment,
 -- 6 discount payment, 7 transfer out, 8 transfer in.
 CREATE TABLE tb_bill (

@@ -64,17 +64,18 @@ namespace medicine.DataContext
 
         public static void insert(tb_debtconfirmation _dcf)
         {
-            // Builds the new confirmation from congno, the highest-id confirmation row dated at or
-            // before @dcf_date. It takes congno's carried lines plus purchase lines (billtypeid 3)
-            // dated after congno's date. It subtracts returns (4) and payments (5) dated after
-            // congno's date and up to @dcf_date, matched on the master bill and line ids. When no
-            // earlier confirmation exists, every bill passes the date test.
+            // Builds the new confirmation from congno, the lines of the highest-id confirmation
+            // dated at or before @dcf_date. It takes congno's carried lines plus purchase lines
+            // (billtypeid 3) dated after congno's date and up to @dcf_date. It subtracts returns
+            // (4) and payments (5) dated after congno's date and up to @dcf_date, matched on the
+            // master bill and line ids. When no earlier confirmation exists, every bill passes the
+            // date test.
             string sql = @"WITH rows AS (INSERT INTO tb_debtconfirmation(dcf_date, dcf_status, dcf_userid) 
                     VALUES(@dcf_date, @dcf_status, @dcf_userid) RETURNING  debtconfirmationid)
                     INSERT INTO tb_debtconfirmationinfo(debtconfirmationid, billid, billdetalid, dcfi_quantity, dcfi_price, debtvalue)
         select debtconfirmationid, tom.* from rows, (with congno as (select * from tb_debtconfirmation 
-join tb_debtconfirmationinfo using (debtconfirmationid) where dcf_date <= @dcf_date order by debtconfirmationid desc limit 1)
-        ,nhap as (select * from tb_bill join tb_billdetal using (billid)  where billtypeid = 3 and
+join tb_debtconfirmationinfo using (debtconfirmationid) where debtconfirmationid = (select debtconfirmationid from tb_debtconfirmation where dcf_date <= @dcf_date order by debtconfirmationid desc limit 1))
+        ,nhap as (select * from tb_bill join tb_billdetal using (billid)  where billtypeid = 3 and billdate <= @dcf_date and
 case when exists(select 1 from  congno) then billdate > (select dcf_date from congno limit 1) else true end)
 ,tra as (select billdetal_masterid billdetalid, bill_masterid billid, sum(billdetalitemquantity) tongsoluong from tb_bill 
 join tb_billdetal using (billid) where billtypeid = 4 and  billdate <= @dcf_date and 

@@ -89,7 +89,7 @@ namespace medicine.Dialog
                     new ColumnDescriptor(){HeaderText="Số lượng",DisplayMember="dcfi_quantity"},
                     new ColumnDescriptor(){HeaderText="Công nợ",DisplayMember="debtvalue"},
                 },
-                $@"select * from tb_debtconfirmationinfo join tb_bill using (billid) join tb_billdetal using (billid, billdetalid) where debtconfirmationid = {debtconfirmation.debtconfirmationid} ORDER BY debtconfirmationinfoid ASC;", "debtconfirmationinfoid")
+                $@"select * from tb_debtconfirmationinfo join tb_bill using (billid) join tb_billdetal using (billid, billdetalid) where debtconfirmationid = @debtconfirmationid ORDER BY debtconfirmationinfoid ASC;", "debtconfirmationinfoid", new { debtconfirmation.debtconfirmationid })
                 { };
                 // Executing only closes the picker. It is enabled only while exactly one row is
                 // selected.

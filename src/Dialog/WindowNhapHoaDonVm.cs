@@ -43,6 +43,19 @@ namespace medicine.Dialog
                 SetProperty(ref _hopDong, value);
                 billdetals.Clear();
                 loadNew();
+                // Contract mode lists the supplier's contracts at the bill date and offers items
+                // only once a contract is chosen; free mode offers every item, with no contract.
+                if (value)
+                {
+                    contracts = tb_contract.getContracts(bill.billusedate, supplier.supplierid);
+                    items = Enumerable.Empty<tb_item>();
+                }
+                else
+                {
+                    contract = null;
+                    bill.billcontractid = Guid.Empty;
+                    items = itemsgoc;
+                }
             }
         }
         private bool _enableChonHoaDon;
@@ -277,6 +290,8 @@ namespace medicine.Dialog
                             last = last_i.FirstOrDefault();
                         }
 
+                        if (!EnableItemPrice)
+                            billdetal.itemsellprice = tb_itemprice.getPriceItem(value.itemid);
                         if (last != null)
                     {
                         // A remembered supplier replaces the current one only while the current
@@ -291,10 +306,6 @@ namespace medicine.Dialog
                                     represent = represents.First(x => x.representid == last.representid);
                             }
                             billdetal.itemsellprice = last.itemsellprice;
-                        }
-                        else
-                        {
-                            billdetal.itemsellprice = tb_itemprice.getPriceItem(value.itemid);
                         }
                         if(Account.applicationType==1)
                         {

@@ -14,5 +14,13 @@ namespace medicine.Dialog
         {
             InitializeComponent();
         }
+
+        /// <summary>
+        /// A row click is handed to the view model, which ticks or unticks that line.
+        /// </summary>
+        private void ListViewItem_PreviewMouseLeftButtonDown(object sender, System.Windows.Input.MouseButtonEventArgs e)
+        {
+            ((WindowThanhtoanBillVM)DataContext).ListViewItem_PreviewMouseLeftButtonDown(sender, e);
+        }
     }
 }

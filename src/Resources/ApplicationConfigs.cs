@@ -1,7 +1,8 @@
 namespace medicine.Resources
 {
     /// <summary>
-    /// config.txt: the database connection and the prescription service's host[:port].
+    /// config.txt: the database connection, the prescription service's host[:port] and the
+    /// e-invoice provider's scheme and host (EinvoiceHost, optional).
     /// </summary>
     public class ApplicationConfigs
     {
@@ -11,5 +12,6 @@ namespace medicine.Resources
         public string UserId { get; set; }
         public string Password { get; set; }
         public string ApiHost { get; set; }
+        public string EinvoiceHost { get; set; }
     }
 }

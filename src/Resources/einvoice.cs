@@ -12,6 +12,11 @@ namespace medicine.Resources
     public class einvoice
     {
         /// <summary>
+        /// Scheme and host of the e-invoice provider; MainWindow sets it from config.txt
+        /// (EinvoiceHost) when that is given.
+        /// </summary>
+        public static string host = "https://einvoice-provider.example";
+        /// <summary>
         /// Returns the raw response body, not a parsed token; the configured value is sent as-is
         /// after "Basic ", so it must already be in the encoded credential form.
         /// </summary>
@@ -19,7 +24,7 @@ namespace medicine.Resources
         {
             string tkmk = Config.getconfigstring(ConfigItem.GetTokenEinvoice);
             var client = new RestClient();
-            var request = new RestRequest("https://einvoice-provider.example/api/clinic-api/RequestTokenKey", Method.Post);
+            var request = new RestRequest(host + "/api/clinic-api/RequestTokenKey", Method.Post);
             request.AddHeader("Authorization", "Basic " + tkmk);
             var response = await client.ExecuteAsync(request);
             return response.Content;
@@ -27,7 +32,7 @@ namespace medicine.Resources
         public static async Task<string> sendHDDT(string token, invoiceHDDT invo)
         {
             var client = new RestClient();
-            var request = new RestRequest("https://einvoice-provider.example/api/clinic-api/launch", Method.Post);
+            var request = new RestRequest(host + "/api/clinic-api/launch", Method.Post);
             request.AddHeader("Content-Type", "application/json");
             request.AddHeader("access_token", token);
             // The service takes a list of invoices, so the single invoice is wrapped in a
@@ -39,7 +44,7 @@ namespace medicine.Resources
         public static async Task<byte[]> viewHDDT(string token, string ERPID)
         {
             var client = new RestClient();
-            var request = new RestRequest("https://einvoice-provider.example/api/clinic-api/previewInv", Method.Post);
+            var request = new RestRequest(host + "/api/clinic-api/previewInv", Method.Post);
             request.AddHeader("Content-Type", "application/json");
             request.AddHeader("access_token", token);
             string body = @"{""ERPID"": """ + ERPID + @"""}";
