@@ -839,7 +839,7 @@ namespace medicine.Dialog
                     }    
                 }    
                 // With payall, every line counts as fully paid. Otherwise the paid amount is the
-                // sum of the lines' paid amounts.
+                // sum of the totals of the lines marked paid (payItem, CommandChangePayItem).
                 if (payall)
                 {
                     bill.bill_paid = bill.billtotalamount;
@@ -851,7 +851,7 @@ namespace medicine.Dialog
                 }
                 else
                 {
-                    bill.bill_paid = billdetals.Sum(x => x.billdetal_paid);
+                    bill.bill_paid = billdetals.Where(x => x.billdetalpayed).Sum(x => x.billdetalitemtotalamount);
                 }
                 // AmountInWords takes an int, so totals above int.MaxValue get a fixed text
                 // instead of a cast that would overflow.

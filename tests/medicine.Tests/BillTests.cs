@@ -197,6 +197,31 @@ namespace medicine.Tests
             Assert.Equal(new[] { 1 }, represent.supplier);
             Assert.True(represent.filter("tran thi"));
             Assert.True(represent.enter(represent.representid.ToString()));
+
+            // Changing a purchase's representative also marks its batches.
+            using var cnn2 = dcCore.Connect();
+            Guid batch = cnn2.QuerySingle<Guid>("INSERT INTO tb_storedetal(sd_itemquantity) VALUES (1) RETURNING storedetalid");
+            Guid purchase = Bill(3, DateTime.Now);
+            Line(purchase, 1, 100, batch: batch);
+            tb_bill.updateRepresent(tb_bill.getBillByID(purchase), represent);
+            Assert.Equal("Trần Thị Bình", tb_bill.getBillByID(purchase).rp_representname);
+            Assert.Equal(represent.representid, cnn2.QuerySingle<Guid>("SELECT sd_representid FROM tb_storedetal WHERE storedetalid = @batch", new { batch }));
+        }
+
+        [Fact]
+        public void ImportedRepayment_IsKeptAtItsDateAgainstTheLine()
+        {
+            Guid purchase = Bill(3, DateTime.Now, total: 10000);
+            Guid line = Line(purchase, 10, 1000, contract: Guid.NewGuid());
+            // As UCAdminHDNhapVM.CommandImportExcelTraHD fills it for a "tratien" of 4000 on 05/01/2026.
+            Assert.True(Date.tryConvertDatetime("05/01/2026", out DateTime date, "00:00"));
+            var bill = new tb_bill { bill_masterid = purchase, billtypeid = 5, billdate = date, billtotalamount = 4000, billuserid = Guid.NewGuid(), billusername = "Kế toán" };
+            Assert.Single(tb_bill.insertBillWithBilldate(bill, new List<tb_billdetal> { new tb_billdetal { billdetal_masterid = line, billdetalitemtotalamount = 4000 } }));
+
+            Assert.Equal(6000m, tb_billdetal.getBilldetalPay(purchase).Single().conno);
+            Assert.Equal(6000m, tb_bill.getBillNhapByTime(DateTime.MinValue, DateTime.Today.AddDays(1)).Single(x => x.billid == purchase).billcongno);
+            using var cnn = dcCore.Connect();
+            Assert.Equal(date, cnn.QuerySingle<DateTime>("SELECT billdate FROM tb_bill WHERE bill_masterid = @purchase", new { purchase }));
         }
     }
 }

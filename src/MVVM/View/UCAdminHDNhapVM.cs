@@ -754,7 +754,7 @@ namespace medicine.MVVM.View
                             row = sheets.GetRow(i);
 
                             // One bill object is shared by both blocks below. The payment block
-                            // overwrites the type and date set by the repayment block before it
+                            // overwrites the type, date and total set by the repayment block before it
                             // makes its own insert.
                             var itembill = new tb_bill();
                             itembill.bill_masterid = Guid.Parse(Excel.getCellString(row, billindex));
@@ -769,6 +769,7 @@ namespace medicine.MVVM.View
                                 {
                                     itembill.billtypeid = 6;
                                     itembill.billdate = billdate;
+                                    itembill.billtotalamount = (decimal)value;
 
                                     itembill.billuserid = Account.accountid;
                                     itembill.billusername = Account.accountName;
@@ -795,6 +796,7 @@ namespace medicine.MVVM.View
                                 {
                                     itembill.billtypeid = 5;
                                     itembill.billdate = billdate;
+                                    itembill.billtotalamount = (decimal)value;
 
 
                                     itembill.billuserid = Account.accountid;
