@@ -13,7 +13,7 @@ namespace medicine.Tests
     /// databases, as licence type 1 sets them up in MainWindow.
     /// </summary>
     [Collection("db")]
-    public class SyncTests
+    public class SyncTests : IDisposable
     {
         public SyncTests(DatabaseFixture db)
         {
@@ -21,6 +21,8 @@ namespace medicine.Tests
             new dcBaoCao(Other("medicine_baocao"));
             Account.applicationType = 1;
         }
+
+        public void Dispose() => Account.applicationType = 0;
 
         static string Other(string database) =>
             new NpgsqlConnectionStringBuilder(DatabaseFixture.ConnectString) { Database = database, Pooling = false }.ConnectionString;
