@@ -765,7 +765,7 @@ namespace medicine.Dialog
                             }
                             else
                             {
-                                staticKeys.Add(new KeyValuePair<string, string>(reportdetal.textfind, newdata1.ElementAt(i).Value.ToString()));
+                                staticKeys.Add(new KeyValuePair<string, string>(reportdetal.textfind, newdata1.ElementAt(i).Value?.ToString() ?? ""));
                             }
                             break;
                         }

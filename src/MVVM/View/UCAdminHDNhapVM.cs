@@ -200,7 +200,6 @@ namespace medicine.MVVM.View
                                     // passed as the key member. Assigning filterrepresent
                                     // refilters the grid.
                                     var selecteds = Vmrepresent.getSelecteds().Cast<Guid>().ToArray();
-                                    MessageBox.Show(string.Join(",", selecteds));
                                     filterrepresent = selecteds;
                                     Vmrepresent.Close();
                                 }, arg => true);
