@@ -166,6 +166,7 @@ namespace medicine
                 if (whid == Guid.Empty)
                 {
                     Application.Current.Shutdown();
+                    return;
                 }
 
                 Config.init();

@@ -512,6 +512,6 @@ VALUES ('KHO1', 'Kho chính', '{}');
 
 -- Catalog lookups that no screen fills: the item dialog preselects the first sell type and type,
 -- and the doctor dialog the first group. Sell type 1 marks purchase lines payable.
-INSERT INTO tb_itemselltype (itemselltypeid, itemselltypename) VALUES (1, 'Bán lẻ');
+INSERT INTO tb_itemselltype (itemselltypeid, itemselltypename) VALUES (1, 'BÁN LẺ');
 INSERT INTO tb_itemtype (itemtypeid, itemtypecode, itemtypename) VALUES (1, 'THUOC', 'Thuốc');
 INSERT INTO tb_group (groupname, groupcode) VALUES ('Khoa khám bệnh', 'KKB');

@@ -115,7 +115,9 @@ namespace medicine.Document
                 tb_bill bill = tb_bill.getBillByID(billid2);
                 IEnumerable<tb_billdetal> billdetalByBillidGroup = tb_billdetal.getBilldetalByBillidGroup(billid2);
                 // The negation changes the loaded objects in place, so each bill must be negated
-                // at most once and before the totals are added together.
+                // at most once and before the totals are added together. The total's setter
+                // recomputes the change, so the change saved with the bill is put back after.
+                decimal billchange = this.bill.billchange;
                 if (this.bill.billtypeid == 2)
                 {
                     this.bill.billtotalamount = 0 - this.bill.billtotalamount;
@@ -137,6 +139,7 @@ namespace medicine.Document
                 // Example: return of 50,000 plus sale of 120,000 gives -50,000 + 120,000 = 70,000
                 // on the combined receipt.
                 this.bill.billtotalamount += bill.billtotalamount;
+                this.bill.billchange = billchange;
                 // A negative combined total is spelled out from its absolute value with "Âm " in
                 // front. The cast to int drops any fractional part before the amount is put into
                 // words.

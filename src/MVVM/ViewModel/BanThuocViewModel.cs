@@ -915,12 +915,13 @@ namespace medicine.MVVM.ViewModel
                 wd2.DialogResult = true;
             }, arg => true));
             wd.DataContext = vm;
-            // The sale is saved only when the dialog returns true. The whole total is recorded as
-            // a transfer.
+            // The sale is saved only when the dialog returns true. As in payCharge, the cash part
+            // stays and the rest is recorded as a transfer.
             if (wd.ShowDialog().Value)
             {
                 string IsPrint = obj.ToString();//Kiểm tra có in hóa đơn hay k
-                bill.billtransfer = bill.billtotalamount;
+                bill.billchange = 0;
+                bill.billtransfer = bill.billtotalamount - bill.billcash;
                 var rs = tb_bill.insertBillBanHang(bill, billdetals.ToList());
 
                 if (rs.Any())
