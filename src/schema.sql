@@ -515,3 +515,119 @@ VALUES ('KHO1', 'Kho chính', '{}');
 INSERT INTO tb_itemselltype (itemselltypeid, itemselltypename) VALUES (1, 'BÁN LẺ');
 INSERT INTO tb_itemtype (itemtypeid, itemtypecode, itemtypename) VALUES (1, 'THUOC', 'Thuốc');
 INSERT INTO tb_group (groupname, groupcode) VALUES ('Khoa khám bệnh', 'KKB');
+
+-- Contract and appendix print templates, loaded by these fixed ids in UCAdminContractVM. Type 16
+-- fills the Word file in reportvalue once per row of reportsql, run with the contract's own
+-- properties as parameters. Detail type 1 replaces textfind by the column textreplace (a column
+-- named bangchu_* is written in words); type 3 puts the rows of reportdetasql, run with the row's
+-- other columns, as a table in place of the paragraph holding textfind. The appendix prints one
+-- file per appendix of the contract; one without lines of its own lists the contract's lines.
+-- Disabled, so the report list, which runs reports without a contract, does not offer them.
+INSERT INTO tb_report (reportid, reportname, reporttype, reportenable, reportfilename, reportsql, reportvalue)
+VALUES ('019dcc9d-4c68-7439-a17d-e4020087853f', 'Hợp đồng', 16, false, 'hopdong.docx',
+    'SELECT c.contractid, c.contractcode AS filename, c.contractcode AS sohopdong, to_char(c.ct_decisiondate, ''DD/MM/YYYY'') AS ngayky,
+        c.ct_suppliername AS nhacungcap, c.ct_representative AS daidien, c.ct_resentativeposition AS chucvu,
+        replace(to_char(c.contractsubtotal, ''FM999,999,999,990''), '','', ''.'') AS tienhang, replace(to_char(c.contractvatamount, ''FM999,999,999,990''), '','', ''.'') AS tienthue,
+        replace(to_char(c.contracttotalamount, ''FM999,999,999,990''), '','', ''.'') AS tongtien, c.contracttotalamount AS bangchu_tongtien
+    FROM tb_contract c WHERE c.contractid = @contractid',
+    decode(
+        '504b0304140000000800e4928d5dc94f1ab0eb000000ae010000130000005b436f6e74656e745f54797065735d2e786d'
+        '6c7d50bd4ec33010de790acb2b8a1d181042493af03302437980937d492cecb3e5734bfbf6386de9800ae3ddf7abaf5b'
+        'ed82175bccec22f5f246b5522099681d4dbdfc58bf34f7527001b2e023612ff7c872355c75eb7d4216554cdccbb994f4'
+        'a0359b1903b08a09a92263cc014a3df3a413984f9850dfb6ed9d36910a5269cae22187ee0947d8f8229e77f57d2c92d1'
+        'b3148f47e292d54b48c93b03a5e27a4bf6574a734a505579e0f0ec125f5782d4171316e4ef8093eead2e939d45f10eb9'
+        'bc42a82cfd15b3d5369a4da84af5bfcd859e711c9dc1b37e714b391a64ae9307afce4800473ffdf561eee11b504b0304'
+        '140000000800e4928d5db9814471b00000002a0100000b0000005f72656c732f2e72656c738dcf3b0ec2300c06e09d53'
+        '44de695a068450932e08a92b2a078812378d681e4ac2a3b7270303200646dbbf3fcb6df7b033b9614cc63b064d550341'
+        '27bd324e33380fc7f50e48cac229317b870c164cd0f1557bc259e4b29326131229884b0ca69cc39ed22427b422553ea0'
+        '2b93d1472b7229a3a641c88bd0483775bda5f1dd00fe61925e3188bd6a800c4bc07f6c3f8e46e2c1cbab45977f9cf84a'
+        '1459448d99c1dd4745d5ab5d1516286fe9c78bfc09504b0304140000000800e4928d5d16a01187260200008408000011'
+        '000000776f72642f646f63756d656e742e786d6ccd96b16edb301040f77e05c1b98de4a4705dc172100f69961841e34c'
+        '8651d0144da9b58e0249d975b74c5d9b161dba25053ab44b5174b3860ece8fe84f7a94ec7849874ed172e4f1c8bb77a7'
+        '03a9eee1db7446e6429b4441485b7b3e2502b88a129021bd181e3fe950622c8388cd1488902e85a187bd47dd4510299e'
+        'a7022c410f60824548636bb3c0f30c8f45cacc9eca04a06daa74ca2caa5a7a0ba5a34c2b2e8cc100e9ccdbf7fdb697b2'
+        '04680f5d4e54b47463568933ed86d79c2c82399b85946330a1a9d7eb7a77d65a6ce6c70aacc1ddccf02409e930498521'
+        '03b1202f55ca80a2253e02738fc5ab8257d2bcdb86db6f6f426ddc57890626631ccb906961849e0bda3b298baf67e4f6'
+        '43597c1cbc20a71747a4bfbe1cb873b63e5de33e585aff9dd079595c05646454acb248811c1390ebeb25198164cb37cb'
+        'f1bf537b48eafefa0790c9fa06101d62c673909c650d85c56e59dd24244acae2bd038e58122502c68f098fcbe23b27f3'
+        'b2f886eb3ccef93c6f681227eb6b90245eff66413301471306f2558c2256aca1451c620b5c0256116b891fdc621738e0'
+        '31b9bd2a8b4f201b4d6de3bc5cfdd960a3229a8e5d169fb16579597ca9ab8db79b436f3876bf5cfd72d87835fc446ad7'
+        'd57831dcdfd046705b3bcbe4b90b84cf72abf5dc6f5754386f770e3a3547264f99c655ab32b7e7e0a9dba21319db9d3a'
+        '51d6aa74a7cfc4d4599ff9adca9f6091d021f59d3255cade2932b71ba54e708be56ddf786ff7ffd0fb0b504b01021403'
+        '140000000800e4928d5dc94f1ab0eb000000ae0100001300000000000000000000008001000000005b436f6e74656e74'
+        '5f54797065735d2e786d6c504b01021403140000000800e4928d5db9814471b00000002a0100000b0000000000000000'
+        '00000080011c0100005f72656c732f2e72656c73504b01021403140000000800e4928d5d16a011872602000084080000'
+        '1100000000000000000000008001f5010000776f72642f646f63756d656e742e786d6c504b05060000000003000300b9'
+        '0000004a0400000000', 'hex'));
+INSERT INTO tb_reportdetal (reportid, reportdetaltype, textfind, textreplace, reportdetasql) VALUES
+    ('019dcc9d-4c68-7439-a17d-e4020087853f', 1, '[sohopdong]', 'sohopdong', NULL),
+    ('019dcc9d-4c68-7439-a17d-e4020087853f', 1, '[ngayky]', 'ngayky', NULL),
+    ('019dcc9d-4c68-7439-a17d-e4020087853f', 1, '[nhacungcap]', 'nhacungcap', NULL),
+    ('019dcc9d-4c68-7439-a17d-e4020087853f', 1, '[daidien]', 'daidien', NULL),
+    ('019dcc9d-4c68-7439-a17d-e4020087853f', 1, '[chucvu]', 'chucvu', NULL),
+    ('019dcc9d-4c68-7439-a17d-e4020087853f', 1, '[tienhang]', 'tienhang', NULL),
+    ('019dcc9d-4c68-7439-a17d-e4020087853f', 1, '[tienthue]', 'tienthue', NULL),
+    ('019dcc9d-4c68-7439-a17d-e4020087853f', 1, '[tongtien]', 'tongtien', NULL),
+    ('019dcc9d-4c68-7439-a17d-e4020087853f', 1, '[bangchu]', 'bangchu_tongtien', NULL),
+    ('019dcc9d-4c68-7439-a17d-e4020087853f', 3, '[bang_hanghoa]', NULL,
+    'SELECT row_number() OVER (ORDER BY contractdataid) AS "STT", ctd_itemname AS "Tên hàng",
+        ctd_itemunit AS "ĐVT", ctd_itemquantity AS "Số lượng", ctd_itemprice AS "Đơn giá",
+        ctd_itemtotalamount AS "Thành tiền" FROM tb_contractdata
+    WHERE contractid = @contractid ORDER BY contractdataid');
+INSERT INTO tb_report (reportid, reportname, reporttype, reportenable, reportfilename, reportsql, reportvalue)
+VALUES ('019dcf68-3710-7853-8c4c-f979b0fe6fc7', 'Phụ lục hợp đồng', 16, false, 'phuluc.docx',
+    'SELECT c.contractid, c.contract_masterid, c.contractcode AS filename, c.contractcode AS sophuluc,
+        m.contractcode AS sohopdong, to_char(m.ct_decisiondate, ''DD/MM/YYYY'') AS ngayhopdong, to_char(c.ct_decisiondate, ''DD/MM/YYYY'') AS ngayky,
+        c.ct_suppliername AS nhacungcap, c.ct_representative AS daidien, c.ct_resentativeposition AS chucvu,
+        replace(to_char(c.contractsubtotal, ''FM999,999,999,990''), '','', ''.'') AS tienhang, replace(to_char(c.contractvatamount, ''FM999,999,999,990''), '','', ''.'') AS tienthue,
+        replace(to_char(c.contracttotalamount, ''FM999,999,999,990''), '','', ''.'') AS tongtien, c.contracttotalamount AS bangchu_tongtien
+    FROM tb_contract c JOIN tb_contract m ON m.contractid = c.contract_masterid
+    WHERE c.contract_masterid = @contractid ORDER BY c.contractid',
+    decode(
+        '504b0304140000000800e4928d5dc94f1ab0eb000000ae010000130000005b436f6e74656e745f54797065735d2e786d'
+        '6c7d50bd4ec33010de790acb2b8a1d181042493af03302437980937d492cecb3e5734bfbf6386de9800ae3ddf7abaf5b'
+        'ed82175bccec22f5f246b5522099681d4dbdfc58bf34f7527001b2e023612ff7c872355c75eb7d4216554cdccbb994f4'
+        'a0359b1903b08a09a92263cc014a3df3a413984f9850dfb6ed9d36910a5269cae22187ee0947d8f8229e77f57d2c92d1'
+        'b3148f47e292d54b48c93b03a5e27a4bf6574a734a505579e0f0ec125f5782d4171316e4ef8093eead2e939d45f10eb9'
+        'bc42a82cfd15b3d5369a4da84af5bfcd859e711c9dc1b37e714b391a64ae9307afce4800473ffdf561eee11b504b0304'
+        '140000000800e4928d5db9814471b00000002a0100000b0000005f72656c732f2e72656c738dcf3b0ec2300c06e09d53'
+        '44de695a068450932e08a92b2a078812378d681e4ac2a3b7270303200646dbbf3fcb6df7b033b9614cc63b064d550341'
+        '27bd324e33380fc7f50e48cac229317b870c164cd0f1557bc259e4b29326131229884b0ca69cc39ed22427b422553ea0'
+        '2b93d1472b7229a3a641c88bd0483775bda5f1dd00fe61925e3188bd6a800c4bc07f6c3f8e46e2c1cbab45977f9cf84a'
+        '1459448d99c1dd4745d5ab5d1516286fe9c78bfc09504b0304140000000800e4928d5dbeef8274470200005809000011'
+        '000000776f72642f646f63756d656e742e786d6ccd56cf6fd33014bef357583ec3926ea894a8e9c490c62460aa583955'
+        '15721dd70e24b6153b2ddd8d135706e2c06de387045c10e2d61c3864ff48fe139e937613d238705a2ecf7e7ece7bdff7'
+        'fcc5727ff7659aa039cb4cac64883b5b3e464c5215c59287f8e968ff560f2363898c48a2240bf19219bc3bb8d15f0491'
+        'a279caa44590419a60116261ad0e3ccf50c15262b6946612623395a5c4829b716fa1b248678a3263a0409a78dbbedff5'
+        '52124b3c809453152ddda86b33ccdcf09ca2453027498829146319f6067def22da98f57c5f496b603731348e433c8a53'
+        '66d0215ba0272a25124344dc93e68a885717afad39de94dbeeae4badd3d74403a3098536e88c1996cd191e0c0faae233'
+        '7a04e63e82e9c7213a7f53156f0f1fb84f6d93a0417c6dccfe9bd351559c04686c94167992d30992bc3c5da2b1e464f9'
+        '6239f937b3eb04fdb0fc9a222b9842a22a3e69747e5215ef244706c8382e42e94849fe1799cd5a3b19ed95df259a9667'
+        '12ce420a4273c929d12d050baa5f9dc5288aabe2b5031c91388a999cdc4414cee31b45f3aaf802eb54e4749eb794c441'
+        '790a8a11e52f12b413e0784a247f26c008455adac41148e095842e422fe1c02da8c0019e6cfec856a3b622af56bfd7b0'
+        'c1616d875d15ef41b2b42a3e34dd86ebcc416f39ecbd6af5d3c186abe107a076aa868be16a411b466d934cf32357089e'
+        '1a9dce5dbf5ba38279b7b7d36b7068fe9864b06a95767b766ebb2d59cc85bd74a7ca5a955efa099bb9e81dbf53e76324'
+        '6259887de7cc94b2170ecfedda69086e60799b778b77f9261afc01504b01021403140000000800e4928d5dc94f1ab0eb'
+        '000000ae0100001300000000000000000000008001000000005b436f6e74656e745f54797065735d2e786d6c504b0102'
+        '1403140000000800e4928d5db9814471b00000002a0100000b000000000000000000000080011c0100005f72656c732f'
+        '2e72656c73504b01021403140000000800e4928d5dbeef827447020000580900001100000000000000000000008001f5'
+        '010000776f72642f646f63756d656e742e786d6c504b05060000000003000300b90000006b0400000000', 'hex'));
+INSERT INTO tb_reportdetal (reportid, reportdetaltype, textfind, textreplace, reportdetasql) VALUES
+    ('019dcf68-3710-7853-8c4c-f979b0fe6fc7', 1, '[sohopdong]', 'sohopdong', NULL),
+    ('019dcf68-3710-7853-8c4c-f979b0fe6fc7', 1, '[sophuluc]', 'sophuluc', NULL),
+    ('019dcf68-3710-7853-8c4c-f979b0fe6fc7', 1, '[ngayhopdong]', 'ngayhopdong', NULL),
+    ('019dcf68-3710-7853-8c4c-f979b0fe6fc7', 1, '[ngayky]', 'ngayky', NULL),
+    ('019dcf68-3710-7853-8c4c-f979b0fe6fc7', 1, '[nhacungcap]', 'nhacungcap', NULL),
+    ('019dcf68-3710-7853-8c4c-f979b0fe6fc7', 1, '[daidien]', 'daidien', NULL),
+    ('019dcf68-3710-7853-8c4c-f979b0fe6fc7', 1, '[chucvu]', 'chucvu', NULL),
+    ('019dcf68-3710-7853-8c4c-f979b0fe6fc7', 1, '[tienhang]', 'tienhang', NULL),
+    ('019dcf68-3710-7853-8c4c-f979b0fe6fc7', 1, '[tienthue]', 'tienthue', NULL),
+    ('019dcf68-3710-7853-8c4c-f979b0fe6fc7', 1, '[tongtien]', 'tongtien', NULL),
+    ('019dcf68-3710-7853-8c4c-f979b0fe6fc7', 1, '[bangchu]', 'bangchu_tongtien', NULL),
+    ('019dcf68-3710-7853-8c4c-f979b0fe6fc7', 3, '[bang_hanghoa]', NULL,
+    'SELECT row_number() OVER (ORDER BY contractdataid) AS "STT", ctd_itemname AS "Tên hàng",
+        ctd_itemunit AS "ĐVT", ctd_itemquantity AS "Số lượng", ctd_itemprice AS "Đơn giá",
+        ctd_itemtotalamount AS "Thành tiền" FROM tb_contractdata
+    WHERE contractid = @contractid OR (contractid = @contract_masterid
+        AND NOT EXISTS (SELECT 1 FROM tb_contractdata WHERE contractid = @contractid))
+    ORDER BY contractdataid');

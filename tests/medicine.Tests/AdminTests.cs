@@ -1,4 +1,7 @@
 using System;
+using System.Collections.Generic;
+using System.IO;
+using System.IO.Compression;
 using System.Linq;
 using Dapper;
 using medicine.DataContext;
@@ -80,6 +83,54 @@ namespace medicine.Tests
             var details = tb_reportdetal.select(stored.reportid).ToList();
             Assert.Equal(new[] { 1, 3 }, details.Select(d => d.reportdetaltype).OrderBy(t => t));
             Assert.Empty(tb_reportdetal.select(Guid.NewGuid()));
+        }
+
+        /// <summary>
+        /// "In hợp đồng" / "In phụ lục" (UCAdminContractVM): the shipped type-16 templates, run as
+        /// WindowBaoCaoChiTietVM runs them, on a contract with two lines and a general appendix.
+        /// </summary>
+        [Theory]
+        [InlineData("019dcc9d-4c68-7439-a17d-e4020087853f", false)]
+        [InlineData("019dcf68-3710-7853-8c4c-f979b0fe6fc7", true)]
+        public void ContractTemplates_FillEveryPlaceholderAndTheLinesTable(string reportid, bool appendix)
+        {
+            string code = Guid.NewGuid().ToString();
+            var dates = new tb_contract { contracttypeid = 1, contractcode = code, ct_decision = "QĐ-1", ct_decisiondate = new DateTime(2026, 3, 2),
+                contracteffectivedate = DateTime.Today, contractexpirydate = DateTime.Today.AddDays(30), ct_suppliername = "Công ty Dược", ct_representative = "Ông C", ct_resentativeposition = "Giám đốc",
+                contractsubtotal = 2500000, contractvatamount = 125000, contracttotalamount = 2625000 };
+            tb_contract.insertContract(dates, new[]
+            {
+                new tb_contractdata { ctd_typeid = 1, ctd_itemname = "A", ctd_itemunit = "Hộp", ctd_itemquantity = 100, ctd_itemprice = 10000 },
+                new tb_contractdata { ctd_typeid = 1, ctd_itemname = "B", ctd_itemunit = "Lọ", ctd_itemquantity = 50, ctd_itemprice = 30000 },
+            });
+            var contract = tb_contract.getAllContract().Single(x => x.contractcode == code);
+            dates.contract_masterid = contract.contractid;
+            dates.contracttypeid = 2;
+            dates.contractcode = code + "-PL";
+            tb_contract.insertContractAppendix(dates);
+
+            var report = tb_report.getReportById(Guid.Parse(reportid));
+            Assert.Equal(16, report.reporttype);
+            string template;
+            using (var zip = new ZipArchive(new MemoryStream(report.reportvalue)))
+            using (var reader = new StreamReader(zip.GetEntry("word/document.xml").Open()))
+                template = reader.ReadToEnd();
+            var details = tb_reportdetal.select(report.reportid).ToList();
+            var row = (IDictionary<string, object>)dcCore.connectDB.Query(report.reportsql, contract).Single();
+            Assert.Equal((code, "02/03/2026"), (row["sohopdong"], row["ngayky"]));
+            // The appendix header carries no totals of its own (insertContractAppendix).
+            if (appendix) Assert.Equal((code + "-PL", null), (row["sophuluc"], row["bangchu_tongtien"]));
+            else Assert.Equal(2625000m, row["bangchu_tongtien"]);
+            foreach (var detal in details)
+                Assert.Contains(detal.textfind, template);
+            // The type-1 replaces take their columns off the row before the lines table is run.
+            foreach (var detal in details.Where(x => x.reportdetaltype == 1))
+                Assert.True(row.Remove(detal.textreplace), detal.textreplace);
+            var lines = dcCore.connectDB.Query(details.Single(x => x.reportdetaltype == 3).reportdetasql, row)
+                .Select(x => (IDictionary<string, object>)x).ToList();
+            // The appendix has no lines of its own, so it lists the contract's.
+            Assert.Equal(new object[] { "A", "B" }, lines.Select(x => x["Tên hàng"]));
+            Assert.Equal((2L, 30000m), (lines[1]["STT"], lines[1]["Đơn giá"]));
         }
     }
 
