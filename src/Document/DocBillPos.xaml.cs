@@ -10,6 +10,7 @@ using System.Windows.Resources;
 using medicine.DataContext;
 using medicine.Resources;
 using QRCoder;
+[assembly: InternalsVisibleTo("medicine.Tests")]
 
 namespace medicine.Document
 {

@@ -207,6 +207,38 @@ namespace medicine.Tests
         }
 
         [Fact]
+        public void Transfer_MovesTwoLotsIntoTheOtherWarehouseWithTheirOwner()
+        {
+            Guid from = Guid.NewGuid(), to = Guid.NewGuid(), item = Guid.NewGuid();
+            using (var cnn = dcCore.Connect())
+            {
+                cnn.Execute("INSERT INTO tb_item(itemid, itemcode, itemname, itemunit) VALUES (@item, 'CK1', 'Thuốc chuyển', 'Hộp')", new { item });
+                cnn.Execute("INSERT INTO tb_storedetal(warehouseid, sd_itemid, sd_itemexpiry, sd_itemquantity, sd_itemremainingquantity, sd_itempricevat) VALUES (@from, @item, '2030-01-01', 40, 40, 1200), (@from, @item, '2030-01-01', 10, 10, 1500)", new { from, item });
+            }
+            // WindowChuyenKhoVm: the source's lots, the typed quantities, then the lots above zero.
+            var lots = tb_storedetal.getStores(from).OrderByDescending(l => l.sd_itemquantity).ToList();
+            lots[0].slChuyen = 15;
+            lots[1].slChuyen = 10;
+            Assert.True(tb_bill.insertChuyenKho(lots.Where(x => x.slChuyen > 0), from, to));
+
+            var ids = lots.Select(l => l.storedetalid).ToList();
+            var left = tb_storedetal.getStores(from).ToDictionary(l => l.storedetalid);
+            Assert.Equal(new[] { (25.0, 25.0), (0, 0) }, ids.Select(id => (left[id].sd_itemquantity, left[id].sd_itemremainingquantity)));
+            var moved = tb_storedetal.getStores(to).OrderByDescending(l => l.sd_itemquantity).ToList();
+            Assert.Equal(ids, moved.Select(l => l.storedetal_masterid));
+            Assert.Equal(ids, moved.Select(l => l.storedetal_ownerid));
+            Assert.Equal(new[] { 15.0, 10 }, moved.Select(l => l.sd_itemremainingquantity));
+            using (var cnn = dcCore.Connect())
+            {
+                // The type-7 bill lists the source lots, the type-8 bill the new ones, at the VAT price.
+                string lines = "SELECT billdetalstoredetalid, billdetalitemquantity, billdetalitemprice::numeric, billdetalitemname FROM tb_bill JOIN tb_billdetal USING (billid) WHERE billtypeid = @type AND warehouseid = @wh ORDER BY billdetalitemquantity DESC";
+                Assert.Equal(new[] { (ids[0], 15.0, 1200m, "Thuốc chuyển"), (ids[1], 10.0, 1500m, "Thuốc chuyển") },
+                    cnn.Query<(Guid, double, decimal, string)>(lines, new { type = 7, wh = from }));
+                Assert.Equal(moved.Select(l => l.storedetalid), cnn.Query<(Guid id, double, decimal, string)>(lines, new { type = 8, wh = to }).Select(x => x.id));
+            }
+        }
+
+        [Fact]
         public void UnlockingALot_ReturnsTheLockedQuantityToStock()
         {
             Guid lot;

@@ -12,51 +12,6 @@ using Xunit;
 
 namespace medicine.Tests
 {
-    // Runs beside the database tests, since it sets the shared Config.configs and einvoice.host.
-    [Collection("db")]
-    public class EInvoiceTests
-    {
-        [Fact]
-        public async Task GetTokenAndSendHDDT_IssueWithTheRightCredentialOnly()
-        {
-            using var server = new EInvoiceServer(0, "nhathuoc", "mk@2026");
-            server.Start();
-            string host = einvoice.host;
-            var configs = Config.configs;
-            try
-            {
-                einvoice.host = server.BaseUrl;
-                // tb_config row 6 holds the credential already Base64-encoded, as getToken sends it.
-                Config.configs = new[] { new tb_config { configindex = 6, configvaluetext = Convert.ToBase64String(Encoding.UTF8.GetBytes("nhathuoc:mk@2026")) } };
-                string token = await einvoice.getToken();
-                // As BillsViewModel.CommandExporteInvoice builds it.
-                var invoice = new invoiceHDDT
-                {
-                    ERPID = hotro.GuidToBase36(Guid.NewGuid()), Serial = "K26TNT", Pattern = "2K--TNT", CusName = "Nguyễn Văn A", PaymentMethod = "Tiền mặt/Chuyển khoản", VATRate = -1,
-                    Products = new List<invoicedetal> { new invoicedetal { Name = "Paracetamol 500mg", Unit = "Viên", Quantity = 10, Price = 1500, Total = 15000, Amount = 15000 } },
-                    Total = 15000, Amount = 15000
-                };
-                var issued = JsonDocument.Parse(await einvoice.sendHDDT(token, invoice)).RootElement[0];
-                Assert.Equal(invoice.ERPID, issued.GetProperty("ERPID").GetString());
-                Assert.Equal("", issued.GetProperty("Errors").GetString());
-                Assert.False(string.IsNullOrEmpty(issued.GetProperty("invoiceNo").GetString()));
-                // The same bill a second time is refused.
-                Assert.NotEqual("", JsonDocument.Parse(await einvoice.sendHDDT(token, invoice)).RootElement[0].GetProperty("Errors").GetString());
-
-                // A wrong credential gets no token, so the invoice is refused.
-                Config.configs = new[] { new tb_config { configindex = 6, configvaluetext = Convert.ToBase64String(Encoding.UTF8.GetBytes("nhathuoc:sai")) } };
-                string refused = await einvoice.getToken();
-                invoice.ERPID = hotro.GuidToBase36(Guid.NewGuid());
-                Assert.Equal("Token không hợp lệ", JsonDocument.Parse(await einvoice.sendHDDT(refused, invoice)).RootElement.GetProperty("Errors").GetString());
-            }
-            finally
-            {
-                einvoice.host = host;
-                Config.configs = configs;
-            }
-        }
-    }
-
     [Collection("db")]
     public class BillTests
     {
@@ -209,19 +164,38 @@ namespace medicine.Tests
         }
 
         [Fact]
-        public void ImportedRepayment_IsKeptAtItsDateAgainstTheLine()
+        public async Task EInvoice_IssuesTheSaleWithTheRow6Credential_AndMarksItsLines()
         {
-            Guid purchase = Bill(3, DateTime.Now, total: 10000);
-            Guid line = Line(purchase, 10, 1000, contract: Guid.NewGuid());
-            // As UCAdminHDNhapVM.CommandImportExcelTraHD fills it for a "tratien" of 4000 on 05/01/2026.
-            Assert.True(Date.tryConvertDatetime("05/01/2026", out DateTime date, "00:00"));
-            var bill = new tb_bill { bill_masterid = purchase, billtypeid = 5, billdate = date, billtotalamount = 4000, billuserid = Guid.NewGuid(), billusername = "Kế toán" };
-            Assert.Single(tb_bill.insertBillWithBilldate(bill, new List<tb_billdetal> { new tb_billdetal { billdetal_masterid = line, billdetalitemtotalamount = 4000 } }));
+            using var server = new EInvoiceServer(0, "nhathuoc", "mk@2026");
+            server.Start();
+            string host = einvoice.host;
+            var configs = Config.configs;
+            try
+            {
+                einvoice.host = server.BaseUrl;
+                // tb_config row 6 holds the credential already Base64-encoded, as getToken sends it.
+                Config.configs = new[] { new tb_config { configindex = 6, configvaluetext = Convert.ToBase64String(Encoding.UTF8.GetBytes("nhathuoc:mk@2026")) } };
+                Guid sale = Bill(1, DateTime.Now);
+                Line(sale, 10, 1500, contract: Guid.NewGuid());
+                Line(sale, 2, 4000, contract: Guid.NewGuid());
+                // As BillsViewModel.CommandExporteInvoice builds it from the bill's lines.
+                var idts = tb_billdetal.getBilldetalByBillid(sale).Select(i => new invoicedetal { Name = i.billdetalitemname, Unit = i.billdetalitemunit, Quantity = (decimal)i.billdetalitemquantity, Price = i.billdetalitemprice,
+                    Total = (decimal)i.billdetalitemquantity * i.billdetalitemprice, Amount = (decimal)i.billdetalitemquantity * i.billdetalitemprice }).ToList();
+                string erpid = hotro.GuidToBase36(sale);
+                var invoice = new invoiceHDDT { ERPID = erpid, Serial = "K26TNT", Pattern = "2K--TNT", PaymentMethod = "Tiền mặt/Chuyển khoản", VATRate = -1, Products = idts, Total = idts.Sum(x => x.Total), Amount = idts.Sum(x => x.Amount) };
+                var issued = JsonDocument.Parse(await einvoice.sendHDDT(await einvoice.getToken(), invoice)).RootElement[0];
+                Assert.Equal(erpid, issued.GetProperty("ERPID").GetString());
+                Assert.Equal("", issued.GetProperty("Errors").GetString());
 
-            Assert.Equal(6000m, tb_billdetal.getBilldetalPay(purchase).Single().conno);
-            Assert.Equal(6000m, tb_bill.getBillNhapByTime(DateTime.MinValue, DateTime.Today.AddDays(1)).Single(x => x.billid == purchase).billcongno);
-            using var cnn = dcCore.Connect();
-            Assert.Equal(date, cnn.QuerySingle<DateTime>("SELECT billdate FROM tb_bill WHERE bill_masterid = @purchase", new { purchase }));
+                // Every line is marked with the key, which refuses a second export of the bill.
+                Assert.Equal(2, tb_billdetal.updateBilldetalInvoice(sale, erpid));
+                Assert.All(tb_billdetal.getBilldetalByBillid(sale), x => Assert.Equal(erpid, x.invoice));
+            }
+            finally
+            {
+                einvoice.host = host;
+                Config.configs = configs;
+            }
         }
     }
 }

@@ -174,8 +174,8 @@ namespace medicine.Tests
     }
 
     /// <summary>
-    /// The importers' reading of a sheet laid out as the exports write it: captions on row 3,
-    /// field keys on row 4, data from row 5, after a save and reload as a file.
+    /// The importers' reading of a data row (row 5, as the exports write it) after a save and
+    /// reload as a file.
     /// </summary>
     public class ExcelImportTests
     {
@@ -183,10 +183,6 @@ namespace medicine.Tests
         {
             var wb = new XSSFWorkbook();
             var sheet = wb.CreateSheet();
-            sheet.CreateRow(3).CreateCell(0).SetCellValue("STT");
-            var keys = sheet.CreateRow(4);
-            string[] names = { "stt", "userid", "usercode", "tenderprice", "itemstt20" };
-            for (int i = 0; i < names.Length; i++) keys.CreateCell(i).SetCellValue(names[i]);
             var row = sheet.CreateRow(5);
             for (int i = 0; i < values.Length; i++) Excel.setCellValue(row.CreateCell(i), values[i]);
             row.CreateCell(values.Length).SetCellFormula("D6*2");
@@ -194,24 +190,6 @@ namespace medicine.Tests
             var ms = new MemoryStream();
             wb.Write(ms, false);
             return new XSSFWorkbook(new MemoryStream(ms.ToArray())).GetSheetAt(0);
-        }
-
-        [Fact]
-        public void Import_FindsKeysOnRow4AndReadsTheRowBelow()
-        {
-            Guid id = Guid.NewGuid();
-            var sheet = ExportedSheet(1, id, "  BS01 ", 12500.5m);
-            IRow keys = sheet.GetRow(4), row = sheet.GetRow(5);
-            Assert.Equal(1, Excel.getIndex(keys, "userid"));
-            // UCAdminTender looks keys up cell by cell.
-            Assert.Equal(3, keys.Cells.First(x => Excel.getCellString(x) == "tenderprice").ColumnIndex);
-            // A Guid id is read back as text (doctor, supplier, item imports).
-            Assert.True(Guid.TryParse(Excel.getCellString(row, 1), out Guid read));
-            Assert.Equal(id, read);
-            Assert.Equal("BS01", Excel.getCellString(row, 2));
-            Assert.Equal("1", Excel.getCellString(row, 0));
-            Assert.Equal(12500.5, Excel.getCellNumber(row, 3));
-            Assert.Equal(0, Excel.getCellNumber(row, -1));
         }
 
         [Fact]

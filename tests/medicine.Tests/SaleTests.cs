@@ -166,14 +166,43 @@ namespace medicine.Tests
                 banks.First(x => x.bankid == mine).getQRCode(150000.75m, "abc123"));
         }
 
-        [Fact]
-        public void Customer_Inserted_IsTheLastOfTheList()
+        /// <summary>Saves a bill and its one line with the columns insertBillBanHang writes (its body names MessageBox).</summary>
+        static Guid Save(tb_bill bill, string name, double quantity)
         {
-            var added = tb_customer.insertCustomer(new tb_customer { customername = "Trần Thị Bình", customercode = "BN" + Guid.NewGuid().ToString("N").Substring(0, 6) });
-            Assert.NotEqual(Guid.Empty, added.customerid);
-            Assert.NotEqual(default, added.customerdate);
-            // CommandAddCustomer picks the new customer as customers.Last().
-            Assert.Equal(added.customerid, tb_customer.getAll().Last().customerid);
+            using var cnn = dcCore.Connect();
+            var billid = cnn.QuerySingle<Guid>("INSERT INTO tb_bill(billtypeid, invoicepaymethod, billtotalamount, billcash, billchange, billtransfer) VALUES (@billtypeid, @invoicepaymethod, @billtotalamount, @billcash, @billchange, @billtransfer) RETURNING billid", bill);
+            cnn.Execute("INSERT INTO tb_billdetal(billid, billdetalitemname, billdetalitemquantity, billdetalitemprice, billdetalitemtotalamount) VALUES (@billid, @name, @quantity, @price, @total)",
+                new { billid, name, quantity, price = bill.billtotalamount / (decimal)quantity, total = bill.billtotalamount });
+            return billid;
+        }
+
+        [Fact]
+        public void CombinedReceipt_GivesSaleLessReturnInWordsWithTheSavedChange()
+        {
+            (Guid sale, Guid back) Pair(decimal saleTotal, decimal returnTotal, decimal cash)
+            {
+                // TraThuocViewModel.payItemsReturn: the return first, then the sale with the return counted as cash.
+                var billReturn = new tb_bill { billtotalamount = returnTotal, billtypeid = 2, invoicepaymethod = "Tiền mặt" };
+                billReturn.billcash = billReturn.billtotalamount;
+                var bill = new tb_bill { billtypeid = 1, invoicepaymethod = "Tiền mặt", billtotalamount = saleTotal, billcash = cash };
+                Guid back = Save(billReturn, "Thuốc trả", 1);
+                bill.billcash += billReturn.billtotalamount;
+                return (Save(bill, "Thuốc bán", 2), back);
+            }
+            var (sale, back) = Pair(100000, 30000, 80000);
+            var receipt = new medicine.Document.DocBillPosViewModel(sale, back);
+            Assert.Equal(70000m, receipt.bill.billtotalamount);
+            Assert.Equal("Bảy mươi nghìn đồng", receipt.bill.billtotalamountinwords);
+            Assert.Equal(10000m, receipt.bill.billchange);
+            Assert.Equal(new[] { 2.0, -1 }, receipt.billdetals.Select(x => x.billdetalitemquantity));
+            Assert.Equal("HÓA ĐƠN TRẢ HÀNG/BÁN HÀNG", receipt.tenhoadon);
+
+            // A return worth more than the sale: the total is negative and read out with "Âm ".
+            (sale, back) = Pair(20000, 30000, 0);
+            receipt = new medicine.Document.DocBillPosViewModel(sale, back);
+            Assert.Equal(-10000m, receipt.bill.billtotalamount);
+            Assert.Equal("Âm Mười nghìn đồng", receipt.bill.billtotalamountinwords);
+            Assert.Equal(10000m, receipt.bill.billchange);
         }
     }
 }

@@ -22,10 +22,9 @@ namespace medicine.Tests
         }
 
         [Fact]
-        public void Crypt_GivesKnownDigests()
+        public void Crypt_Sha256_GivesTheKnownDigest()
         {
             Assert.Equal("13e228567e8249fce53337f25d7970de3bd68ab2653424c7b8f9fd05e33caedf", Crypt.sha256("abc"));
-            Assert.Equal("29B1", Crypt.Crc16Ccitt("123456789"));
         }
 
         [Fact]

@@ -19,10 +19,17 @@ namespace medicine.Tests
             Assert.Null(tb_user.login(new tb_user { usercode = "admin", userpassword = "sai" }));
             Assert.Null(tb_user.login(new tb_user { usercode = "khongco", userpassword = "admin" }));
             var user = tb_user.login(new tb_user { usercode = "admin", userpassword = "admin" });
-            Account.setAccount(user);
-            Assert.NotEqual(Guid.Empty, Account.accountid);
-            Assert.Equal(1, Account.accounttype);
-            Assert.Equal("admin", Account.accountCode);
+            try
+            {
+                Account.setAccount(user);
+                Assert.NotEqual(Guid.Empty, Account.accountid);
+                Assert.Equal(1, Account.accounttype);
+                Assert.Equal("admin", Account.accountCode);
+            }
+            finally
+            {
+                Account.setAccount(new tb_user());
+            }
         }
 
         [Fact]
@@ -34,12 +41,21 @@ namespace medicine.Tests
                 cnn.Execute("INSERT INTO tb_warehouse(warehousecode, warehousename, userids) VALUES ('MINE', 'Kho riêng', @u), ('OTHER', 'Kho khác', @o), ('NULL', 'Kho chung', NULL)",
                     new { u = new[] { me }, o = new[] { other } });
             }
-            Account.accountid = me;
-            var codes = tb_warehouse.getwarehouse().Select(x => x.warehousecode).ToList();
-            Assert.Contains("KHO1", codes);
-            Assert.Contains("MINE", codes);
-            Assert.Contains("NULL", codes);
-            Assert.DoesNotContain("OTHER", codes);
+            try
+            {
+                Account.accountid = me;
+                var codes = tb_warehouse.getwarehouse().Select(x => x.warehousecode).ToList();
+                Assert.Contains("KHO1", codes);
+                Assert.Contains("MINE", codes);
+                Assert.Contains("NULL", codes);
+                Assert.DoesNotContain("OTHER", codes);
+            }
+            finally
+            {
+                Account.accountid = Guid.Empty;
+                using var cnn = dcCore.Connect();
+                cnn.Execute("DELETE FROM tb_warehouse WHERE warehousecode IN ('MINE', 'OTHER', 'NULL')");
+            }
         }
 
         [Fact]
