@@ -166,7 +166,7 @@ namespace medicine.Controls
             AutoCompleteTextBox autoCompleteTextBox = d as AutoCompleteTextBox;
 
             if (autoCompleteTextBox.SelectedItem == null)
-                autoCompleteTextBox.TXT_SEARCHINPUT.Clear();
+                autoCompleteTextBox.TXT_SEARCHINPUT?.Clear();
             else
             {
                 if (autoCompleteTextBox.TXT_SEARCHINPUT != null)
@@ -216,7 +216,13 @@ namespace medicine.Controls
             this.DG_AC.SelectedIndex = -1;
 
             if (SelectedItem != null && SelectedItem.ToString() != TXT_SEARCHINPUT.Text)
+            {
+                // Clearing the selection empties the box, so the user's edit is put back.
+                string text = TXT_SEARCHINPUT.Text;
                 this.SelectedItem = null;
+                TXT_SEARCHINPUT.Text = text;
+                TXT_SEARCHINPUT.Select(text.Length, 0);
+            }
             if (string.IsNullOrEmpty(TXT_SEARCHINPUT.Text))
             {
                 this.PUP_AC.IsOpen = false;

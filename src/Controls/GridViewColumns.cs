@@ -166,6 +166,8 @@ namespace medicine.Controls
         private static void AddHandlers(GridView gridView, ICollectionView view)
         {
             GetGridViewsForColumnSource(view).Add(gridView);
+            // One subscription per view: the handler already updates every grid in its list.
+            view.CollectionChanged -= ColumnsSource_CollectionChanged;
             view.CollectionChanged += ColumnsSource_CollectionChanged;
         }
 
@@ -187,6 +189,8 @@ namespace medicine.Controls
         {
             view.CollectionChanged -= ColumnsSource_CollectionChanged;
             GetGridViewsForColumnSource(view).Remove(gridView);
+            if (GetGridViewsForColumnSource(view).Count > 0)
+                view.CollectionChanged += ColumnsSource_CollectionChanged;
         }
 
         private static void ColumnsSource_CollectionChanged(object sender, System.Collections.Specialized.NotifyCollectionChangedEventArgs e)
@@ -201,10 +205,12 @@ namespace medicine.Controls
 
                     foreach (GridView grid in gridViews)
                     {
+                        // Source indexes skip the leading checkbox column.
+                        int first = GetShowCheckboxColumn(grid) ? 1 : 0;
                         for (int i = 0; i < e.NewItems.Count; i++)
                         {
                             GridViewColumn column = CreateColumn(grid, e.NewItems[i]);
-                            grid.Columns.Insert(e.NewStartingIndex + i, column);
+                            grid.Columns.Insert(first + e.NewStartingIndex + i, column);
                         }
                     }
                     break;
@@ -214,9 +220,10 @@ namespace medicine.Controls
                     foreach (GridView grid in gridViews)
                     {
                         List<GridViewColumn> movingColumns = new List<GridViewColumn>();
+                        int first = GetShowCheckboxColumn(grid) ? 1 : 0;
                         for (int i = 0; i < e.OldItems.Count; i++)
                         {
-                            GridViewColumn column = grid.Columns[e.OldStartingIndex + i];
+                            GridViewColumn column = grid.Columns[first + e.OldStartingIndex + i];
                             movingColumns.Add(column);
                         }
                         // All moving columns are removed before any is reinserted, so the new
@@ -226,7 +233,7 @@ namespace medicine.Controls
                         for (int i = 0; i < e.NewItems.Count; i++)
                         {
                             GridViewColumn column = movingColumns[i];
-                            grid.Columns.Insert(e.NewStartingIndex + i, column);
+                            grid.Columns.Insert(first + e.NewStartingIndex + i, column);
                         }
                     }
                     break;
@@ -234,11 +241,12 @@ namespace medicine.Controls
                 case System.Collections.Specialized.NotifyCollectionChangedAction.Remove:
                     foreach (GridView grid in gridViews)
                     {
+                        int first = GetShowCheckboxColumn(grid) ? 1 : 0;
                         for (int i = 0; i < e.OldItems.Count; i++)
                         {
                             // Removing at the same index repeatedly takes out consecutive columns,
                             // because each removal shifts the next one down into that slot.
-                            grid.Columns.RemoveAt(e.OldStartingIndex);
+                            grid.Columns.RemoveAt(first + e.OldStartingIndex);
                         }
                     }
                     break;
@@ -247,12 +255,13 @@ namespace medicine.Controls
 
                     foreach (GridView grid in gridViews)
                     {
+                        int first = GetShowCheckboxColumn(grid) ? 1 : 0;
                         for (int i = 0; i < e.NewItems.Count; i++)
                         {
                             GridViewColumn column = CreateColumn(grid, e.NewItems[i]);
                             // Replacing assigns a new column into the same slot, so the column
                             // count stays the same.
-                            grid.Columns[e.NewStartingIndex + i] = column;
+                            grid.Columns[first + e.NewStartingIndex + i] = column;
                         }
                     }
                     break;

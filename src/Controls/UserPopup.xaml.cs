@@ -14,8 +14,8 @@ namespace medicine.Controls
 
         public string PopupValue
         {
-            get { return (string)GetValue(FrameworkElement.NameProperty); }
-            set { SetValue(FrameworkElement.NameProperty, value); }
+            get { return (string)GetValue(PopupValueProperty); }
+            set { SetValue(PopupValueProperty, value); }
         }
 
         /// <summary>

@@ -121,7 +121,7 @@ namespace medicine.Resources
                     // byte of each pixel is written first.
                     int col = ((((c.R / 8) << 11) | ((c.G / 8) << 6) | (c.B / 8)) | 0x0000);
                     _data[_counter] = (byte)((col & 0xFF00) >> 8);
-                    _data[_counter + 1] = (byte)(col & 0x7F);
+                    _data[_counter + 1] = (byte)(col & 0xFF);
                     _counter += 2;
                 }
             }

@@ -57,8 +57,7 @@ namespace medicine.Resources
                             maxday = 31;
                             break;
                         case 2:
-                            // Any year divisible by 4 is given a 29 February.
-                            if ((year % 4) == 0)
+                            if (DateTime.IsLeapYear(year))
                                 maxday = 29;
                             else
                                 maxday = 28;
@@ -73,8 +72,7 @@ namespace medicine.Resources
                     if (day < 1 || day > maxday)
                         return false;
                     // gio must split into exactly two parts, or the method returns false. A part
-                    // that is not a number becomes 0, but numbers outside 0-23 or 0-59 reach the
-                    // DateTime constructor, which throws.
+                    // that is not a number becomes 0; numbers outside 0-23 or 0-59 return false.
                     string[] gios = gio.Split(':');
                     if (gios.Count() != 2)
                         return false;
@@ -87,6 +85,8 @@ namespace medicine.Resources
                     {
                         min = 0;
                     }
+                    if (hour < 0 || hour > 23 || min < 0 || min > 59)
+                        return false;
                     date = new DateTime(year, month, day, hour, min, 0);
                     return true;
                 }
@@ -99,8 +99,8 @@ namespace medicine.Resources
         }
         /// <summary>
         /// Same rules as tryConvertDatetime, but gio must have exactly three parts: hour, minute
-        /// and second. A part that is not a number becomes 0, and numbers out of range throw from
-        /// the DateTime constructor.
+        /// and second. A part that is not a number becomes 0, and numbers out of range return
+        /// false.
         /// </summary>
         public static bool tryConvertDatetimeSecon(string input, out DateTime date, string gio = "00:00:00")
         {
@@ -129,7 +129,7 @@ namespace medicine.Resources
                             maxday = 31;
                             break;
                         case 2:
-                            if ((year % 4) == 0)
+                            if (DateTime.IsLeapYear(year))
                                 maxday = 29;
                             else
                                 maxday = 28;
@@ -159,6 +159,8 @@ namespace medicine.Resources
                     {
                         secon = 0;
                     }
+                    if (hour < 0 || hour > 23 || min < 0 || min > 59 || secon < 0 || secon > 59)
+                        return false;
                     date = new DateTime(year, month, day, hour, min, secon);
                     return true;
                 }

@@ -101,8 +101,8 @@ namespace medicine.Resources
             int targetWidth = 320;
             int targetHeight = 480;
             // Load và convert ảnh
-            Bitmap original = new Bitmap(file);
-            Bitmap resized = new Bitmap(targetWidth, targetHeight, PixelFormat.Format24bppRgb);
+            using Bitmap original = new Bitmap(file);
+            using Bitmap resized = new Bitmap(targetWidth, targetHeight, PixelFormat.Format24bppRgb);
             using (var g = Graphics.FromImage(resized))
             {
                 g.Clear(Color.White);

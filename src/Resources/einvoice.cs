@@ -50,7 +50,7 @@ namespace medicine.Resources
             string body = @"{""ERPID"": """ + ERPID + @"""}";
             request.AddStringBody(body, RestSharp.DataFormat.Json);
             RestResponse response = client.Execute(request);
-            MessageBox.Show(response.Content);
+            if (!response.IsSuccessful) MessageBox.Show(response.Content);
             // The preview response is read as an array; only the first entry's document is used.
             var data = JsonConvert.DeserializeObject<invoicedoc[]>(response.Content);
             // The document comes back as Base64 in "data". An empty array makes First() throw, and

@@ -41,6 +41,7 @@ namespace medicine.Tests
             Assert.Equal(new DateTime(2024, 3, 5, 14, 30, 0), d);
             Assert.False(Date.tryConvertDatetime("31/02/2024", out _));
             Assert.False(Date.tryConvertDatetime("2024-03-05", out _));
+            Assert.False(Date.tryConvertDatetime("05/03/2024", out _, "24:00"));
         }
     }
 
