@@ -47,13 +47,14 @@ namespace medicine
                 {
                     MessageBox.Show("Cần cập nhật!!!");
                     Application.Current.Shutdown();
+                    return;
                 }
             }
             else
             {
                 MessageBox.Show("Cần chạy cập nhật!!!");
                 // Without a Version argument, startup goes on only under an attached debugger.
-                if (!System.Diagnostics.Debugger.IsAttached) Application.Current.Shutdown();
+                if (!System.Diagnostics.Debugger.IsAttached) { Application.Current.Shutdown(); return; }
             }
 
             foreach (var screen in WpfScreen.AllScreens())
@@ -125,6 +126,7 @@ namespace medicine
             {
                 MessageBox.Show(ex.Message);
                 Application.Current.Shutdown();
+                return;
             }
 
             if (Account.accountid == Guid.Empty)

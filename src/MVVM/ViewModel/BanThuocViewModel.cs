@@ -262,9 +262,10 @@ namespace medicine.MVVM.ViewModel
                         item = getitem.First();
                         // This loads every stock batch of the item in this warehouse. funAddItem
                         // clears this list afterwards, so it is reloaded for each medicine. With
-                        // no stock, the item setter above has already cleared item.
+                        // no stock, or all of it already on the bill, the item setter above has
+                        // already cleared item, and the placeholder below is used.
                         storedetals = tb_storedetal.getStore(getitem.First().itemid, warehouseid)?.ToList();
-                        if (storedetals == null)
+                        if (storedetals == null || item == null)
                         {
                             // This path builds a placeholder item at price 0, labelled "Unknow",
                             // and goes on to the next medicine.
@@ -416,7 +417,7 @@ namespace medicine.MVVM.ViewModel
                                         billdetalitemname = _item.itemcanreturn ? _item.itemname : $"{_item.itemname} (*)",
                                         billdetalitemunit = _item.itemunit,
                                         billdetalstoredetalid = _st.storedetalid,
-                                        billdetalitemquantity = quantity,
+                                        billdetalitemquantity = _st.sd_itemremainingquantity,
                                         billdetalitemprice = _st.sd_itemsellprice,
                                         billdetalitemtotalamount = (decimal)_st.sd_itemremainingquantity * _st.sd_itemsellprice,
                                         storedetalitemprice = _st.sd_itemseries,
@@ -532,8 +533,8 @@ namespace medicine.MVVM.ViewModel
                     // shortage line of 3 at price 0.
                     double quantity = sl;
                     int i = 0;
-                    // The loop relies on the last-batch check below to stop. ElementAt throws if i
-                    // passes the end of the list while quantity is still positive.
+                    // The loop relies on the last-batch check below to stop, which also runs when
+                    // the last batch is skipped.
                     while (quantity > 0)
                     {
                         // Batches with less than one unit left are skipped.
@@ -592,26 +593,26 @@ namespace medicine.MVVM.ViewModel
                             }
                             if (j == billdetals.Count)
                                 billdetals.Add(newbilldetal);
-                            // After the last batch, any remaining quantity goes on an unpriced
-                            // shortage line. Its zero total blocks payment until the line is
-                            // fixed.
-                            if ((i + 1) == storedetals.Count() && quantity > 0)
+                        }
+                        // After the last batch, any remaining quantity goes on an unpriced
+                        // shortage line. Its zero total blocks payment until the line is
+                        // fixed.
+                        if ((i + 1) == storedetals.Count() && quantity > 0)
+                        {
+                            billdetals.Add(new tb_billdetal()
                             {
-                                billdetals.Add(new tb_billdetal()
-                                {
-                                    billdetalordernumber = billdetals.Count + 1,
-                                    billdetalitemid = ipitem.itemid,
-                                    billdetalitemcode = ipitem.itemcode,
-                                    billdetalitemname = "[Thiếu] - " + (ipitem.itemcanreturn ? ipitem.itemname : $"{ipitem.itemname} (*)"),
-                                    billdetalitemunit = ipitem.itemunit,
-                                    billdetalitemquantity = quantity,
-                                    billdetalitemprice = 0,
-                                    billdetalitemtotalamount = 0,
-                                    billdetalnote = note,
-                                    storedetalitemprice = 0
-                                });
-                                break;
-                            }
+                                billdetalordernumber = billdetals.Count + 1,
+                                billdetalitemid = ipitem.itemid,
+                                billdetalitemcode = ipitem.itemcode,
+                                billdetalitemname = "[Thiếu] - " + (ipitem.itemcanreturn ? ipitem.itemname : $"{ipitem.itemname} (*)"),
+                                billdetalitemunit = ipitem.itemunit,
+                                billdetalitemquantity = quantity,
+                                billdetalitemprice = 0,
+                                billdetalitemtotalamount = 0,
+                                billdetalnote = note,
+                                storedetalitemprice = 0
+                            });
+                            break;
                         }
                         i++;
                     }
@@ -683,8 +684,8 @@ namespace medicine.MVVM.ViewModel
         public ICommand payItems => new RelayCommand(PayItemsExec, CanPayItems);
         /// <summary>
         /// obj is the print flag, and only the string "True" prints. The first matching rule
-        /// decides the outcome: tag check, pending selection, short cash, zero price, missing
-        /// batch, transfer, then cash.
+        /// decides the outcome: tag check, pending selection, short cash on a bill with no zero
+        /// price or missing batch, zero price, missing batch, transfer, then cash.
         /// </summary>
         private void PayItemsExec(object obj)
         {
@@ -706,8 +707,8 @@ namespace medicine.MVVM.ViewModel
                     }
                 }
                 // A negative billchange means the cash tendered is short. The user can move the
-                // shortfall to a bank transfer.
-                if (bill.billchange < 0)
+                // shortfall to a bank transfer, once no line has a zero price or no batch.
+                if (bill.billchange < 0 && !billdetals.Any(x => x.billdetalitemtotalamount == 0 || x.billdetalstoredetalid == Guid.Empty))
                 {
                     if (MessageBox.Show("Số tiền khách trả chưa đủ, chuyển sang chuyển khoản?", "Cảnh báo", MessageBoxButton.OKCancel) == MessageBoxResult.OK)
                     {

@@ -67,10 +67,14 @@ namespace medicine.MVVM.ViewModel
                     }
                     else
                     {
-                        // Reloads the returnable lots for this item and warehouse. An item with no
-                        // lots is rejected, so itemReturn is set only when stock can come back.
+                        // Reloads the returnable lots for this item and warehouse, less what the
+                        // return lines already take from each lot. An item with no lots left is
+                        // rejected, so itemReturn is set only when stock can come back.
                         storedetalRenturns.Clear();
-                        storedetalRenturns.AddRange(tb_storedetal.getStoreReturn(value.itemid, warehouseid));
+                        var lots = tb_storedetal.getStoreReturn(value.itemid, warehouseid).ToList();
+                        foreach (var lot in lots)
+                            lot.sd_itemremainingquantity -= billdetalsReturn.Where(x => x.billdetalstoredetalid == lot.storedetalid && x.billdetalitemprice == lot.sd_itemsellprice).Sum(x => x.billdetalitemquantity);
+                        storedetalRenturns.AddRange(lots.Where(x => x.sd_itemremainingquantity > 0));
                         if (storedetalRenturns.Count() > 0)
                         {
                             SetProperty(ref _ItemReturn, value);
