@@ -371,10 +371,13 @@ namespace medicine.MVVM.View
                 ConcurrentBag<dynamic> _cts = new ConcurrentBag<dynamic>();
                 // Each row gets exactly one result message in the column at colmax. The checks run
                 // in a fixed order and only the first one that fails is written, so a row with
-                // several problems shows only the earliest.
+                // several problems shows only the earliest. Rows run in parallel, so the result
+                // cells are written under a lock on the workbook. A row never created (GetRow gives
+                // null) is skipped and not counted.
                 Parallel.For(5, sheet.LastRowNum + 1, (rowindex) =>
                 {
                     var r = sheet.GetRow(rowindex);
+                    if (r == null) return;
                     var supplier = new tb_supplier();
                     
                     // The supplier stays a fresh tb_supplier when the id cell does not parse as a
@@ -387,47 +390,47 @@ namespace medicine.MVVM.View
 
                     if (supplier.supplierid == Guid.Empty)
                     {
-                        r.CreateCell(colmax).SetCellValue("ID nhà cung cấp không đúng");
+                        lock (hssfwb) r.CreateCell(colmax).SetCellValue("ID nhà cung cấp không đúng");
                     }
-                    else if (supplier.suppliercode.Trim() != Excel.getCellString(r, ct_suppliercode))
+                    else if ((supplier.suppliercode ?? "").Trim() != Excel.getCellString(r, ct_suppliercode))
                     {
-                        r.CreateCell(colmax).SetCellValue("Mã nhà cung cấp không khớp");
+                        lock (hssfwb) r.CreateCell(colmax).SetCellValue("Mã nhà cung cấp không khớp");
                     }
-                    else if (supplier.suppliername.Trim() != Excel.getCellString(r, ct_suppliername))
+                    else if ((supplier.suppliername ?? "").Trim() != Excel.getCellString(r, ct_suppliername))
                     {
-                        r.CreateCell(colmax).SetCellValue("Tên nhà cung cấp không khớp");
+                        lock (hssfwb) r.CreateCell(colmax).SetCellValue("Tên nhà cung cấp không khớp");
                     }
-                    else if (supplier.supplieraddress.Trim() != Excel.getCellString(r, ct_supplieraddress))
+                    else if ((supplier.supplieraddress ?? "").Trim() != Excel.getCellString(r, ct_supplieraddress))
                     {
-                        r.CreateCell(colmax).SetCellValue("Địa chỉ nhà cung cấp không khớp");
+                        lock (hssfwb) r.CreateCell(colmax).SetCellValue("Địa chỉ nhà cung cấp không khớp");
                     }
-                    else if (supplier.suppliertaxcode.Trim() != Excel.getCellString(r, ct_suppliertaxcode))
+                    else if ((supplier.suppliertaxcode ?? "").Trim() != Excel.getCellString(r, ct_suppliertaxcode))
                     {
-                        r.CreateCell(colmax).SetCellValue("Mã số thuế nhà cung cấp không khớp");
+                        lock (hssfwb) r.CreateCell(colmax).SetCellValue("Mã số thuế nhà cung cấp không khớp");
                     }
-                    else if (supplier.supplierphonenumber.Trim() != Excel.getCellString(r, ct_supplierphonenumber))
+                    else if ((supplier.supplierphonenumber ?? "").Trim() != Excel.getCellString(r, ct_supplierphonenumber))
                     {
-                        r.CreateCell(colmax).SetCellValue("Số điện thoại nhà cung cấp không khớp");
+                        lock (hssfwb) r.CreateCell(colmax).SetCellValue("Số điện thoại nhà cung cấp không khớp");
                     }
-                    else if (supplier.supplierbankaccount.Trim() != Excel.getCellString(r, ct_supplierbankaccount))
+                    else if ((supplier.supplierbankaccount ?? "").Trim() != Excel.getCellString(r, ct_supplierbankaccount))
                     {
-                        r.CreateCell(colmax).SetCellValue("Số tài khoản nhà cung cấp không khớp");
+                        lock (hssfwb) r.CreateCell(colmax).SetCellValue("Số tài khoản nhà cung cấp không khớp");
                     }
                     else if ((string.IsNullOrEmpty(supplier.supplierbankname) ? "" : supplier.supplierbankname.Trim()) != Excel.getCellString(r, ct_supplierbankname))
                     {
-                        r.CreateCell(colmax).SetCellValue("Ngân hàng nhà cung cấp không khớp");
+                        lock (hssfwb) r.CreateCell(colmax).SetCellValue("Ngân hàng nhà cung cấp không khớp");
                     }
-                    else if (supplier.representative.Trim() != Excel.getCellString(r, ct_representative))
+                    else if ((supplier.representative ?? "").Trim() != Excel.getCellString(r, ct_representative))
                     {
-                        r.CreateCell(colmax).SetCellValue("Người đại diện nhà cung cấp không khớp");
+                        lock (hssfwb) r.CreateCell(colmax).SetCellValue("Người đại diện nhà cung cấp không khớp");
                     }
-                    else if (supplier.resentativeposition.Trim() != Excel.getCellString(r, ct_resentativeposition))
+                    else if ((supplier.resentativeposition ?? "").Trim() != Excel.getCellString(r, ct_resentativeposition))
                     {
-                        r.CreateCell(colmax).SetCellValue("Chức vụ người đại diện nhà cung cấp không khớp");
+                        lock (hssfwb) r.CreateCell(colmax).SetCellValue("Chức vụ người đại diện nhà cung cấp không khớp");
                     }
                     else if ((string.IsNullOrEmpty(supplier.powerofattorney) ? "" : supplier.powerofattorney.Trim()) != Excel.getCellString(r, ct_authority))
                     {
-                        r.CreateCell(colmax).SetCellValue("Ủy quyền người đại diện nhà cung cấp không khớp");
+                        lock (hssfwb) r.CreateCell(colmax).SetCellValue("Ủy quyền người đại diện nhà cung cấp không khớp");
                     }
                     else
                     {
@@ -436,18 +439,22 @@ namespace medicine.MVVM.View
                         // stored price.
                         if (!Guid.TryParse(Excel.getCellString(r, itemid), out Guid it))
                         {
-                            r.CreateCell(colmax).SetCellValue("ID Item không đúng");
+                            lock (hssfwb) r.CreateCell(colmax).SetCellValue("ID Item không đúng");
                         }
                         else
                         {
                             var itm = tb_item.getItemWithPrice(it);
-                            if (itm.itemname.Trim() != Excel.getCellString(r, ctd_itemname))
+                            if (itm == null)
                             {
-                                r.CreateCell(colmax).SetCellValue("Item Name không khớp");
+                                lock (hssfwb) r.CreateCell(colmax).SetCellValue("ID Item không đúng");
                             }
-                            else if (itm.itemunit.Trim() != Excel.getCellString(r, ctd_itemunit))
+                            else if ((itm.itemname ?? "").Trim() != Excel.getCellString(r, ctd_itemname))
                             {
-                                r.CreateCell(colmax).SetCellValue("Item Unit không khớp");
+                                lock (hssfwb) r.CreateCell(colmax).SetCellValue("Item Name không khớp");
+                            }
+                            else if ((itm.itemunit ?? "").Trim() != Excel.getCellString(r, ctd_itemunit))
+                            {
+                                lock (hssfwb) r.CreateCell(colmax).SetCellValue("Item Unit không khớp");
                             }
                             else
                             {
@@ -456,15 +463,15 @@ namespace medicine.MVVM.View
                                 // above can join those rows.
                                 if (!Date.tryConvertDatetime(Excel.getCellString(r, ct_decisiondate), out DateTime ct_decisionda, "00:00"))
                                 {
-                                    r.CreateCell(colmax).SetCellValue("Ngày quyết định không đúng định dạng");
+                                    lock (hssfwb) r.CreateCell(colmax).SetCellValue("Ngày quyết định không đúng định dạng");
                                 }
                                 else if (!Date.tryConvertDatetime(Excel.getCellString(r, contracteffectivedate), out DateTime contracteffectivedat, "00:00"))
                                 {
-                                    r.CreateCell(colmax).SetCellValue("Ngày hiệu lực không đúng định dạng");
+                                    lock (hssfwb) r.CreateCell(colmax).SetCellValue("Ngày hiệu lực không đúng định dạng");
                                 }
                                 else if (!Date.tryConvertDatetime(Excel.getCellString(r, contractexpirydate), out DateTime contractexpiryda, "00:00"))
                                 {
-                                    r.CreateCell(colmax).SetCellValue("Ngày hết hạn không đúng định dạng");
+                                    lock (hssfwb) r.CreateCell(colmax).SetCellValue("Ngày hết hạn không đúng định dạng");
                                 }
                                 else
                                 {
@@ -473,14 +480,14 @@ namespace medicine.MVVM.View
                                     var ctd_itemprice2 = Excel.getCellNumber(r, ctd_itemprice);
                                     if (ctd_itemprice2 <= 0)
                                     {
-                                        r.CreateCell(colmax).SetCellValue("Giá hợp đồng cần > 0");
+                                        lock (hssfwb) r.CreateCell(colmax).SetCellValue("Giá hợp đồng cần > 0");
                                     }
                                     else
                                     {
                                         var ctd_itemquantity2 = Excel.getCellNumber(r, ctd_itemquantity);
                                         if (ctd_itemquantity2 <= 0)
                                         {
-                                            r.CreateCell(colmax).SetCellValue("Số lượng hợp đồng cần > 0");
+                                            lock (hssfwb) r.CreateCell(colmax).SetCellValue("Số lượng hợp đồng cần > 0");
                                         }
                                         else
                                         {
@@ -520,7 +527,7 @@ namespace medicine.MVVM.View
                                             ct.ctd_itemsubamount = (decimal)(ctd_itemprice2 * ctd_itemquantity2);
                                             ct.ctd_itemtotalamount = (decimal)(ctd_itemprice2 * ctd_itemquantity2);
                                             _cts.Add(ct);
-                                            r.CreateCell(colmax).SetCellValue("Thêm mới thành công");
+                                            lock (hssfwb) r.CreateCell(colmax).SetCellValue("Thêm mới thành công");
                                         }
                                     }
                                 }
@@ -530,9 +537,10 @@ namespace medicine.MVVM.View
                 });
                 // Insert happens only when every data row passed its checks, so a single bad row
                 // stops the whole file from being saved. Data rows run from index 5 to LastRowNum,
-                // which makes LastRowNum - 4 the row count: with LastRowNum 14 that is rows 5 to
+                // less the rows never created: with LastRowNum 14 and no such row that is rows 5 to
                 // 14, ten rows, so ten objects must be in the bag.
-                if (sheet.LastRowNum - 4 == _cts.Count())
+                int rowcount = Enumerable.Range(5, sheet.LastRowNum - 4).Count(i => sheet.GetRow(i) != null);
+                if (rowcount == _cts.Count())
                 {
                     // Rows whose supplier and contract header fields all match collapse into one
                     // contract, and First picks one row of each group to carry those header
@@ -580,7 +588,10 @@ namespace medicine.MVVM.View
                 }
                 else
                 {
-                    MessageBox.Show($"{_cts.Count()}/{sheet.LastRowNum - 4} hồ sơ đúng");
+                    MessageBox.Show($"{_cts.Count()}/{rowcount} hồ sơ đúng");
+                    // Nothing was inserted, so the rows that passed are marked as not added.
+                    foreach (var row in Enumerable.Range(5, sheet.LastRowNum - 4).Select(i => sheet.GetRow(i)).Where(x => x != null && Excel.getCellString(x, colmax) == "Thêm mới thành công"))
+                        row.GetCell(colmax).SetCellValue("Hợp lệ, chưa thêm do file có dòng lỗi");
                 }
 
                 

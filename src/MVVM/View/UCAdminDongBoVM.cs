@@ -54,8 +54,8 @@ namespace medicine.MVVM.View
                         /// Thêm bill dongbo
                     foreach (var ct in BillData)
                     {
-                        // The async insert is not awaited. The loop goes on at once, and a failure
-                        // inside it does not reach the catch block below.
+                        // The insert runs to its end before the loop goes on (it is synchronous
+                        // despite its name), and a failure throws into the catch block below.
                         tb_bill.insertBillDongBoAsync(ct);
                     }
                         // Only bills with billtypeid 3 supply remembered prices to batches. Other
@@ -181,8 +181,8 @@ namespace medicine.MVVM.View
 
                         foreach (var ct in BillBenhVienNew)
                         {
-                            // As with the sync insert, this async call is not awaited, so its
-                            // failures are not caught here.
+                            // As with the sync insert, this call is synchronous, so a failure
+                            // throws into the catch block before deletion and completion.
                             tb_bill.insertBillBenhVienAsync(ct);
                         }
                         // Deletion runs after the hospital inserts are started. The array can be
@@ -421,11 +421,13 @@ contractdataid > '00000000-0000-0000-0000-000000000000', billdetalid DESC;",
                         return;
                     }
                     // Rows are parsed in parallel, so the order in the bag follows no row order.
-                    // Any row that fails Guid.Parse ends the whole loop with an exception, and in
-                    // that case no bill is inserted.
+                    // A row never created or with an empty item id is skipped. Any other row that
+                    // fails Guid.Parse ends the whole loop with an exception, and in that case no
+                    // bill is inserted.
                     Parallel.For(5, sheet.LastRowNum + 1, rowindex =>
                     {
                         var row = sheet.GetRow(rowindex);
+                        if (row == null || Excel.getCellString(row, ITEMID) == "") return;
                         var rm= new rememberPrice
                         {
                             itemid= Guid.Parse(Excel.getCellString(row, ITEMID)),

@@ -676,10 +676,12 @@ namespace medicine.MVVM.View
                             }
 
                             // The last bill has no following id to trigger its insert, so it is
-                            // inserted here after the loop.
+                            // inserted here after the loop; a sheet with no data rows inserts none.
                             if (itemBill.billdetals != null)
+                            {
                                 itemBill.billtotalamount = itemBill.billdetals.Sum(x => x.billdetalitemtotalamount);
-                            tb_bill.insertBill(itemBill, itemBill.billdetals);
+                                tb_bill.insertBill(itemBill, itemBill.billdetals);
+                            }
                         }
                         finally
                         {

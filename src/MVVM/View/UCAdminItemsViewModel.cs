@@ -196,10 +196,12 @@ item.itemunit,
                             return;
                         }
                         // Rows run in parallel, so their order in the database is not fixed, and
-                        // the same workbook is written from several threads at once.
+                        // the result cells are written under a lock on the one workbook. A row
+                        // never created (GetRow gives null) is skipped.
                         Parallel.For(5, sheet.LastRowNum + 1, rowindex =>
                         {
                             var rowCurren = sheet.GetRow(rowindex);
+                            if (rowCurren == null) return;
                             var tmp_ITEMID = Excel.getCellNumber(rowCurren, ITEMID);
 
                             // An id of 0, which includes an empty id cell as read here, means a
@@ -228,7 +230,7 @@ item.itemunit,
                                     itemshow = Excel.getCellNumber(rowCurren, (int)ITEMSHOW) != 0,
                                     itemprice = (decimal)Excel.getCellNumber(rowCurren, (int)ITEMPRICE)
                                 })>0)
-                                    rowCurren.CreateCell(colmax).SetCellValue("Thêm mới thành công");
+                                    lock (workbook) rowCurren.CreateCell(colmax).SetCellValue("Thêm mới thành công");
 
                             }
                             // A positive id updates that product; a negative id matches neither
@@ -257,7 +259,7 @@ item.itemunit,
                                     itemnote = Excel.getCellString(rowCurren, (int)ITEMNOTE),
                                     itemshow = Excel.getCellNumber(rowCurren, (int)ITEMSHOW) != 0,
                                 })>0)
-                                    rowCurren.CreateCell(colmax).SetCellValue("Cập nhật thành công");
+                                    lock (workbook) rowCurren.CreateCell(colmax).SetCellValue("Cập nhật thành công");
                             }
                         }
                         );

@@ -79,6 +79,7 @@ namespace medicine.MVVM.View
                 return new RelayCommand((obj) =>
                 {
                     new WindowSetupReport(new tb_report()).ShowDialog();
+                    Reports = tb_report.getReportShowName(Account.accountid);
                 }, (arg) => true);
             }
         }
@@ -91,6 +92,7 @@ namespace medicine.MVVM.View
                 {
                     Report = tb_report.getReportById(Report.reportid);
                     new WindowSetupReport(Report).ShowDialog();
+                    Reports = tb_report.getReportShowName(Account.accountid);
                 }, (arg) => Report != null);
             }
         }
@@ -119,8 +121,8 @@ namespace medicine.MVVM.View
                 showMove = Visibility.Hidden;
             }
 
-            // The list is read once here; reports added or changed through the dialogs show up
-            // only when the view model is created again.
+            // The list is read here, and again after the add and edit dialogs close, so reports
+            // added or changed through them show up.
             Reports = tb_report.getReportShowName(Account.accountid);
         }
     }

@@ -153,26 +153,32 @@ namespace medicine.MVVM.View
                 int tendercongbo = sheet.GetRow(4).Cells.First(x => Excel.getCellString(x) == "tendercongbo").ColumnIndex;
                 int tendermaib = sheet.GetRow(4).Cells.First(x => Excel.getCellString(x) == "tendermaib").ColumnIndex;
                 // Checks one row in order and writes either the first failure or the success text
-                // into the status column. A row is inserted only when every check passes.
+                // into the status column. A row is inserted only when every check passes. A row
+                // never created (GetRow gives null) is skipped.
                 Action<int> insertTendersExel = new Action<int>((rowindex) =>
                 {
                     IRow row = sheet.GetRow(rowindex);
+                    if (row == null) return;
                     if (!Guid.TryParse(Excel.getCellString(row, itemid), out Guid iditem))
                     {
                         row.CreateCell(colmax).SetCellValue("ID Item không đúng"); return;
                     }
                     var t = tb_item.getItemWithPrice(iditem);
+                    if (t == null)
+                    {
+                        row.CreateCell(colmax).SetCellValue("ID Item không đúng"); return;
+                    }
                     // Code, name and unit must equal the stored item's values, which are trimmed
                     // before comparing.
-                    if(t.itemcode.Trim() != Excel.getCellString(row, itemcode))
+                    if((t.itemcode ?? "").Trim() != Excel.getCellString(row, itemcode))
                     {
                         row.CreateCell(colmax).SetCellValue("Item Code không khớp"); return;
                     }
-                    if (t.itemname.Trim() != Excel.getCellString(row, itemname))
+                    if ((t.itemname ?? "").Trim() != Excel.getCellString(row, itemname))
                     {
                         row.CreateCell(colmax).SetCellValue("Item Name không khớp"); return;
                     }
-                    if (t.itemunit.Trim() != Excel.getCellString(row, itemunit))
+                    if ((t.itemunit ?? "").Trim() != Excel.getCellString(row, itemunit))
                     {
                         row.CreateCell(colmax).SetCellValue("Item Unit không khớp"); return;
                     }

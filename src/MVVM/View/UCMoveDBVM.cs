@@ -248,19 +248,20 @@ namespace medicine.MVVM.View
                 // Each Get builds a new RelayCommand. Only the selected type's branch runs.
                 return new RelayCommand(obj =>
                 {
-                    // Only these types can be loaded back. For any other value of StringSelect the
-                    // switch does nothing and no message is shown.
+                    // Every type of StringArray can be loaded back. A line that does not parse
+                    // shows its error, and the selected dictionary keeps its previous mapping.
+                    try
+                    {
                     switch (StringSelect)
                     {
                         case "Item":
                             {
-                                // The new, empty dictionary is assigned before parsing begins. If
-                                // a line throws partway through, dicItem keeps only the entries
-                                // added before that line, and the previous mapping is gone.
-                                dicItem = new Dictionary<int, Guid>();
+                                // The lines are parsed into a new dictionary, which replaces
+                                // dicItem only once every line has parsed. If a line throws
+                                // partway through, dicItem keeps its previous mapping.
+                                var dic = new Dictionary<int, Guid>();
                                 // If richTB is null, the StringReader constructor throws
-                                // ArgumentNullException. This happens after dicItem has already
-                                // been replaced with an empty dictionary.
+                                // ArgumentNullException, before dicItem is touched.
                                 var txt = richTB;
                                 using (var reader = new StringReader(txt))
                                 {
@@ -285,10 +286,11 @@ namespace medicine.MVVM.View
                                         // throws FormatException on a malformed or missing Guid,
                                         // and IndexOutOfRangeException is thrown when the line has
                                         // no space. A repeated key makes Add throw
-                                        // ArgumentException. None of these are caught here.
-                                        dicItem.Add(int.Parse(parts[0]), Guid.Parse(parts[1]));
+                                        // ArgumentException. These are caught after the switch.
+                                        dic.Add(int.Parse(parts[0]), Guid.Parse(parts[1]));
                                     }
                                 }
+                                dicItem = dic;
                                 // Shown only after every line has parsed.
                                 MessageBox.Show("Xong");
 
@@ -297,8 +299,8 @@ namespace medicine.MVVM.View
                         case "User":
                             {
                                 // Same parsing rules as the Item branch. On a failure, the
-                                // dictionary is left partly filled with the lines read so far.
-                                dicUser = new Dictionary<int, Guid>();
+                                // dictionary keeps its previous mapping.
+                                var dic = new Dictionary<int, Guid>();
                                 var txt = richTB;
                                 using (var reader = new StringReader(txt))
                                 {
@@ -308,19 +310,20 @@ namespace medicine.MVVM.View
                                         if (string.IsNullOrWhiteSpace(line)) continue;
 
                                         var parts = line.Split(' ');
-                                        dicUser.Add(int.Parse(parts[0]), Guid.Parse(parts[1]));
+                                        dic.Add(int.Parse(parts[0]), Guid.Parse(parts[1]));
                                     }
                                 }
                                 // This case's break sits after its block rather than inside it.
                                 // The behaviour is the same either way.
+                                dicUser = dic;
                                 MessageBox.Show("Xong");
                             }
                             break;
                         case "Agentgroup":
                             {
                                 // Same parsing rules as the Item branch. On a failure, the
-                                // dictionary is left partly filled with the lines read so far.
-                                dicAgentgroup = new Dictionary<int, Guid>();
+                                // dictionary keeps its previous mapping.
+                                var dic = new Dictionary<int, Guid>();
                                 var txt = richTB;
                                 using (var reader = new StringReader(txt))
                                 {
@@ -330,17 +333,18 @@ namespace medicine.MVVM.View
                                         if (string.IsNullOrWhiteSpace(line)) continue;
 
                                         var parts = line.Split(' ');
-                                        dicAgentgroup.Add(int.Parse(parts[0]), Guid.Parse(parts[1]));
+                                        dic.Add(int.Parse(parts[0]), Guid.Parse(parts[1]));
                                     }
                                 }
+                                dicAgentgroup = dic;
                                 MessageBox.Show("Xong");
                             }
                             break;
                         case "Supplier":
                             {
                                 // Same parsing rules as the Item branch. On a failure, the
-                                // dictionary is left partly filled with the lines read so far.
-                                dicSupplier = new Dictionary<int, Guid>();
+                                // dictionary keeps its previous mapping.
+                                var dic = new Dictionary<int, Guid>();
                                 var txt = richTB;
                                 using (var reader = new StringReader(txt))
                                 {
@@ -350,9 +354,10 @@ namespace medicine.MVVM.View
                                         if (string.IsNullOrWhiteSpace(line)) continue;
 
                                         var parts = line.Split(' ');
-                                        dicSupplier.Add(int.Parse(parts[0]), Guid.Parse(parts[1]));
+                                        dic.Add(int.Parse(parts[0]), Guid.Parse(parts[1]));
                                     }
                                 }
+                                dicSupplier = dic;
                                 MessageBox.Show("Xong");
 
                             }
@@ -360,8 +365,8 @@ namespace medicine.MVVM.View
                         case "Warehouse":
                             {
                                 // Same parsing rules as the Item branch. On a failure, the
-                                // dictionary is left partly filled with the lines read so far.
-                                dicWarehouse = new Dictionary<int, Guid>();
+                                // dictionary keeps its previous mapping.
+                                var dic = new Dictionary<int, Guid>();
                                 var txt = richTB;
                                 using (var reader = new StringReader(txt))
                                 {
@@ -371,9 +376,10 @@ namespace medicine.MVVM.View
                                         if (string.IsNullOrWhiteSpace(line)) continue;
 
                                         var parts = line.Split(' ');
-                                        dicWarehouse.Add(int.Parse(parts[0]), Guid.Parse(parts[1]));
+                                        dic.Add(int.Parse(parts[0]), Guid.Parse(parts[1]));
                                     }
                                 }
+                                dicWarehouse = dic;
                                 MessageBox.Show("Xong");
 
                             }
@@ -381,8 +387,8 @@ namespace medicine.MVVM.View
                         case "Storedetal":
                             {
                                 // Same parsing rules as the Item branch. On a failure, the
-                                // dictionary is left partly filled with the lines read so far.
-                                dicStoredetal = new Dictionary<int, Guid>();
+                                // dictionary keeps its previous mapping.
+                                var dic = new Dictionary<int, Guid>();
                                 var txt = richTB;
                                 using (var reader = new StringReader(txt))
                                 {
@@ -392,9 +398,10 @@ namespace medicine.MVVM.View
                                         if (string.IsNullOrWhiteSpace(line)) continue;
 
                                         var parts = line.Split(' ');
-                                        dicStoredetal.Add(int.Parse(parts[0]), Guid.Parse(parts[1]));
+                                        dic.Add(int.Parse(parts[0]), Guid.Parse(parts[1]));
                                     }
                                 }
+                                dicStoredetal = dic;
                                 MessageBox.Show("Xong");
 
                             }
@@ -402,8 +409,8 @@ namespace medicine.MVVM.View
                         case "Contract":
                             {
                                 // Same parsing rules as the Item branch. On a failure, the
-                                // dictionary is left partly filled with the lines read so far.
-                                dicContract = new Dictionary<int, Guid>();
+                                // dictionary keeps its previous mapping.
+                                var dic = new Dictionary<int, Guid>();
                                 var txt = richTB;
                                 using (var reader = new StringReader(txt))
                                 {
@@ -413,9 +420,10 @@ namespace medicine.MVVM.View
                                         if (string.IsNullOrWhiteSpace(line)) continue;
 
                                         var parts = line.Split(' ');
-                                        dicContract.Add(int.Parse(parts[0]), Guid.Parse(parts[1]));
+                                        dic.Add(int.Parse(parts[0]), Guid.Parse(parts[1]));
                                     }
                                 }
+                                dicContract = dic;
                                 MessageBox.Show("Xong");
 
                             }
@@ -423,8 +431,8 @@ namespace medicine.MVVM.View
                         case "Contractdata":
                             {
                                 // Same parsing rules as the Item branch. On a failure, the
-                                // dictionary is left partly filled with the lines read so far.
-                                dicContractdata = new Dictionary<int, Guid>();
+                                // dictionary keeps its previous mapping.
+                                var dic = new Dictionary<int, Guid>();
                                 var txt = richTB;
                                 using (var reader = new StringReader(txt))
                                 {
@@ -434,9 +442,10 @@ namespace medicine.MVVM.View
                                         if (string.IsNullOrWhiteSpace(line)) continue;
 
                                         var parts = line.Split(' ');
-                                        dicContractdata.Add(int.Parse(parts[0]), Guid.Parse(parts[1]));
+                                        dic.Add(int.Parse(parts[0]), Guid.Parse(parts[1]));
                                     }
                                 }
+                                dicContractdata = dic;
                                 MessageBox.Show("Xong");
 
                             }
@@ -444,8 +453,8 @@ namespace medicine.MVVM.View
                         case "Tender":
                             {
                                 // Same parsing rules as the Item branch. On a failure, the
-                                // dictionary is left partly filled with the lines read so far.
-                                dicTender = new Dictionary<int, Guid>();
+                                // dictionary keeps its previous mapping.
+                                var dic = new Dictionary<int, Guid>();
                                 var txt = richTB;
                                 using (var reader = new StringReader(txt))
                                 {
@@ -455,9 +464,10 @@ namespace medicine.MVVM.View
                                         if (string.IsNullOrWhiteSpace(line)) continue;
 
                                         var parts = line.Split(' ');
-                                        dicTender.Add(int.Parse(parts[0]), Guid.Parse(parts[1]));
+                                        dic.Add(int.Parse(parts[0]), Guid.Parse(parts[1]));
                                     }
                                 }
+                                dicTender = dic;
                                 MessageBox.Show("Xong");
 
                             }
@@ -465,8 +475,8 @@ namespace medicine.MVVM.View
                         case "Bill":
                             {
                                 // Same parsing rules as the Item branch. On a failure, the
-                                // dictionary is left partly filled with the lines read so far.
-                                dicBill = new Dictionary<int, Guid>();
+                                // dictionary keeps its previous mapping.
+                                var dic = new Dictionary<int, Guid>();
                                 var txt = richTB;
                                 using (var reader = new StringReader(txt))
                                 {
@@ -476,9 +486,10 @@ namespace medicine.MVVM.View
                                         if (string.IsNullOrWhiteSpace(line)) continue;
 
                                         var parts = line.Split(' ');
-                                        dicBill.Add(int.Parse(parts[0]), Guid.Parse(parts[1]));
+                                        dic.Add(int.Parse(parts[0]), Guid.Parse(parts[1]));
                                     }
                                 }
+                                dicBill = dic;
                                 MessageBox.Show("Xong");
 
                             }
@@ -486,8 +497,8 @@ namespace medicine.MVVM.View
                         case "Billdetal":
                             {
                                 // Same parsing rules as the Item branch. On a failure, the
-                                // dictionary is left partly filled with the lines read so far.
-                                dicBilldetal = new Dictionary<int, Guid>();
+                                // dictionary keeps its previous mapping.
+                                var dic = new Dictionary<int, Guid>();
                                 var txt = richTB;
                                 using (var reader = new StringReader(txt))
                                 {
@@ -497,13 +508,39 @@ namespace medicine.MVVM.View
                                         if (string.IsNullOrWhiteSpace(line)) continue;
 
                                         var parts = line.Split(' ');
-                                        dicBilldetal.Add(int.Parse(parts[0]), Guid.Parse(parts[1]));
+                                        dic.Add(int.Parse(parts[0]), Guid.Parse(parts[1]));
                                     }
                                 }
+                                dicBilldetal = dic;
                                 MessageBox.Show("Xong");
 
                             }
                             break;
+                        case "Prescription":
+                        case "Prescriptiondetal":
+                            {
+                                // Same parsing rules as the Item branch, with an int on both sides.
+                                var dic = new Dictionary<int, int>();
+                                using (var reader = new StringReader(richTB))
+                                {
+                                    string line;
+                                    while ((line = reader.ReadLine()) != null)
+                                    {
+                                        if (string.IsNullOrWhiteSpace(line)) continue;
+
+                                        var parts = line.Split(' ');
+                                        dic.Add(int.Parse(parts[0]), int.Parse(parts[1]));
+                                    }
+                                }
+                                if (StringSelect == "Prescription") dicPrescription = dic; else dicPrescriptiondetal = dic;
+                                MessageBox.Show("Xong");
+                            }
+                            break;
+                    }
+                    }
+                    catch (Exception ex)
+                    {
+                        MessageBox.Show(ex.Message);
                     }
                 }, (obj) => !String.IsNullOrWhiteSpace(StringSelect));
             }

@@ -271,11 +271,12 @@ namespace medicine.MVVM.View.Danhmuc
                             return;
                         }
                         // Rows are processed in parallel starting at row 5; each worker writes
-                        // only to its own row.
+                        // only to its own row, under a lock on the workbook, whose shared strings
+                        // all rows use. A row never created (GetRow gives null) is skipped.
                         System.Threading.Tasks.Parallel.For(5, sheet.LastRowNum + 1, rowindex=>
                         {
                             IRow row = sheet.GetRow(rowindex);
-                           
+                            if (row == null) return;
                             // The sale type must match a known name exactly after trimming and
                             // upper-casing the cell, and the name from the list itself is not
                             // upper-cased. If nothing matches, the row is rejected with a message.
@@ -287,7 +288,7 @@ namespace medicine.MVVM.View.Danhmuc
                             }
                             if (iselltypes == null)
                             {
-                                row.CreateCell(colmax).SetCellValue("Không đúng danh mục: Hình thức");
+                                lock (hssfworkbook) row.CreateCell(colmax).SetCellValue("Không đúng danh mục: Hình thức");
                                 return;
                             }
                             // The group code is compared case-insensitively on both sides. Unknown
@@ -301,7 +302,7 @@ namespace medicine.MVVM.View.Danhmuc
 
                             if (itemtype == null)
                             {
-                                row.CreateCell(colmax).SetCellValue("Không đúng danh mục: Nhóm Code");
+                                lock (hssfworkbook) row.CreateCell(colmax).SetCellValue("Không đúng danh mục: Nhóm Code");
                                 return;
                             }
                             Guid[] ts = new Guid[0];
@@ -355,7 +356,7 @@ namespace medicine.MVVM.View.Danhmuc
                                 if (tb_item.updateitem(newtbitem) > 0)
                                 {
                                     string txt = $"Cập nhật thành công";
-                                    row.CreateCell(colmax).SetCellValue(txt);
+                                    lock (hssfworkbook) row.CreateCell(colmax).SetCellValue(txt);
                                 }
                             }
                             else
@@ -401,7 +402,7 @@ namespace medicine.MVVM.View.Danhmuc
                                     // column.
                                     if (tb_item.insertwithprice(newtbitem) > 0)
                                     {
-                                        row.CreateCell(colmax).SetCellValue($"Thêm mới thành công");
+                                        lock (hssfworkbook) row.CreateCell(colmax).SetCellValue($"Thêm mới thành công");
                                     }
                                 }
                             }

@@ -119,7 +119,7 @@ namespace medicine.MVVM.View.Danhmuc
                         save.Filter = "Excel file (*.xlsx)|*.xlsx";
                         if (save.ShowDialog().Value)
                         {
-                            var fileStream = new FileStream(save.FileName, FileMode.Create, System.IO.FileAccess.Write);
+                            using var fileStream = new FileStream(save.FileName, FileMode.Create, System.IO.FileAccess.Write);
                             workbook.Write(fileStream, false); //leaveOpen  false to close stream auto
                             fileStream.Close();
 
@@ -193,10 +193,12 @@ namespace medicine.MVVM.View.Danhmuc
 
                             // The upper bound of Parallel.For is exclusive, so the +1 includes the
                             // last row. Rows run concurrently, so the order of inserts and updates
-                            // is not fixed.
+                            // is not fixed, and result cells are written under a lock on the
+                            // workbook. A row never created (GetRow gives null) is skipped.
                             System.Threading.Tasks.Parallel.For(5, sheet.LastRowNum + 1, rowindex =>
                             {
                                 var row = sheet.GetRow(rowindex);
+                                if (row == null) return;
                                 // A row whose id cell is empty or not a GUID is treated as new. A
                                 // row with a valid GUID is sent as an update.
                                 bool esIdCorrect = Guid.TryParse(Resources.Excel.getCellString(row, REPRESENTID), out Guid id);
@@ -232,7 +234,7 @@ namespace medicine.MVVM.View.Danhmuc
                                     // rows and failed updates leave the result cell empty.
                                     if (tb_represent.update(represent, true))
                                     {
-                                        row.CreateCell(colmax).SetCellValue("Cập nhật thành công");
+                                        lock (hssfwb) row.CreateCell(colmax).SetCellValue("Cập nhật thành công");
                                     }
                                 }
                             });

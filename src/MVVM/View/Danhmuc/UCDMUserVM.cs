@@ -188,10 +188,13 @@ namespace medicine.MVVM.View.Danhmuc
                 }
 
                 // Rows are processed in parallel, so the order in which rows are inserted or
-                // updated is not fixed. The upper bound is exclusive, hence LastRowNum + 1.
+                // updated is not fixed, and result cells are written under a lock on the workbook.
+                // The upper bound is exclusive, hence LastRowNum + 1. Null (never created) rows
+                // are skipped.
                 Parallel.For(5, hssfsheet.LastRowNum + 1, rowindex =>
                 {
                     var row = hssfsheet.GetRow(rowindex);
+                    if (row == null) return;
                     // The department must match a group name exactly once the cell is trimmed;
                     // case and inner spaces must match too. If several groups share the name, the
                     // first one wins.
@@ -205,7 +208,7 @@ namespace medicine.MVVM.View.Danhmuc
                     // update is tried for it.
                     if (groupid == Guid.Empty)
                     {
-                        row.CreateCell(colmax).SetCellValue("Không tìm thấy tên khoa (Kiểm tra tại sheet 2)");
+                        lock (xssfwb) row.CreateCell(colmax).SetCellValue("Không tìm thấy tên khoa (Kiểm tra tại sheet 2)");
                     }
                     else
                     {
@@ -229,7 +232,7 @@ namespace medicine.MVVM.View.Danhmuc
                                 };
                                 if (tb_user.insertwithmuti(u) > 0)
                                 {
-                                    row.CreateCell(colmax).SetCellValue("Thêm mới thành công");
+                                    lock (xssfwb) row.CreateCell(colmax).SetCellValue("Thêm mới thành công");
                                 }
                             }
                         }
@@ -252,7 +255,7 @@ namespace medicine.MVVM.View.Danhmuc
                                 };
                                 if (tb_user.updatewithmuti(u) > 0)
                                 {
-                                    row.CreateCell(colmax).SetCellValue("Cập nhật thành công");
+                                    lock (xssfwb) row.CreateCell(colmax).SetCellValue("Cập nhật thành công");
                                 }
                             }
                         }

@@ -112,11 +112,12 @@ namespace medicine.MVVM.View.Danhmuc.ChiTietDanhMuc
                 // data.
                 if (MessageBox.Show($"Số lượng dòng excel: {sheet.LastRowNum}", "Cảnh báo", MessageBoxButton.OKCancel) == MessageBoxResult.Cancel) { return; }
                 // Rows are handled in parallel, so their order of insert or update is not fixed
-                // and rows share the one sheet while cells are written.
+                // and rows share the one sheet, so cells are written under a lock on the workbook.
                 Parallel.For(5, sheet.LastRowNum + 1, (rowindex) =>
                 {
-                    // GetRow returns null for a row with no cells.
+                    // GetRow returns null for a row with no cells; such a row is skipped.
                     var r = sheet.GetRow(rowindex);
+                    if (r == null) return;
                     // A row without a valid supplier id is treated as new and inserted only if it
                     // has a code; rows with neither are skipped.
                     if (!Guid.TryParse(Excel.getCellString(r, SUPPLIERID), out Guid guid1))
@@ -160,7 +161,7 @@ namespace medicine.MVVM.View.Danhmuc.ChiTietDanhMuc
                         // leave the results cell empty.
                         if (tb_supplier.update(item))
                         {
-                            r.CreateCell(colmax).SetCellValue("Cập nhật thành công");
+                            lock (excelBook) r.CreateCell(colmax).SetCellValue("Cập nhật thành công");
                         }
                     }
                 });
