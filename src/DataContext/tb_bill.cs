@@ -663,8 +663,8 @@ namespace medicine.DataContext
         }
         public static IEnumerable<billowner> getOwnerID(Guid[] bill_masterids)
         {
-            // One row per bill line; bills with bill_ownerid 0 are left out.
-            string sql = $"select billid, bill_ownerid, billdetalid, billdetal_ownerid from tb_bill join tb_billdetal using (billid) where bill_ownerid = ANY(@bill_masterids) and bill_ownerid <> 0";
+            // One row per bill line; bills with the empty (all-zero) bill_ownerid are left out.
+            string sql = $"select billid, bill_ownerid, billdetalid, billdetal_ownerid from tb_bill join tb_billdetal using (billid) where bill_ownerid = ANY(@bill_masterids) and bill_ownerid <> '00000000-0000-0000-0000-000000000000'";
             using (NpgsqlConnection db = medicine.DataContext.dcCore.Connect())
             {
                 var response = db.Query<billowner>(sql, new { bill_masterids = bill_masterids });

@@ -180,10 +180,11 @@ select storedetalid,itemid, sum(COALESCE(soluong_thucte,0) + COALESCE(billdetali
 
         public static IEnumerable<tb_bill_kiemke> selectkiemke(int _warehouseid, int offset = 0, int limit = 0)
         {
-            // Returns every count, newest first, with user columns joined. Counts whose userid has
-            // no tb_user row are left out.
-            String sql = @"select * from tb_bill_kiemke join tb_user using (userid) order by bill_kiemkeusedate desc;";
-            dcCore.query(sql, out IEnumerable<tb_bill_kiemke> res, null);
+            // Returns the counts of every warehouse (counts are saved without one), newest first,
+            // with user columns joined, skipping offset rows; a limit of 0 means no limit. Counts
+            // whose userid has no tb_user row are left out.
+            String sql = @"select * from tb_bill_kiemke join tb_user using (userid) order by bill_kiemkeusedate desc offset @offset limit NULLIF(@limit, 0);";
+            dcCore.query(sql, out IEnumerable<tb_bill_kiemke> res, new { offset, limit });
             return res;
         }
     }

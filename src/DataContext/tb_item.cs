@@ -271,7 +271,7 @@ namespace medicine.DataContext {
                     sql += "WHERE itemenable ORDER BY itemid;";
                     break;
                 case 2:
-                    sql += "t JOIN LATERAL (select sd_itemid from tb_storedetal where sd_itemremainingquantity > 0 group by (sd_itemid) ) t1 on t.itemid = t1.sd_itemid ORDER BY itemid;";
+                    sql += "JOIN LATERAL (select sd_itemid from tb_storedetal where sd_itemremainingquantity > 0 group by (sd_itemid) ) t1 on itemid = t1.sd_itemid ORDER BY itemid;";
                     break;
                 default:
                     sql += "ORDER BY itemid;";
@@ -353,8 +353,8 @@ namespace medicine.DataContext {
         public static int insertwithprice(tb_item _Item) {
             using (NpgsqlConnection con = new NpgsqlConnection($"Host={Application.Current.Properties["Host"]};Port={Application.Current.Properties["Port"]};Database={Application.Current.Properties["Database"]};User Id={Application.Current.Properties["UserId"]};Password={Application.Current.Properties["Password"]};Pooling=false")) {
                 string InsertQuery =
-                    "WITH rows AS (INSERT INTO tb_item(itemcode, itembarcode, itemname, itemproperties, itemtypename, itemunit, itemtag, itemcountry, itemcompany, itemwrap, itemnumber, itemcanreturn, itemquantity, itemenable, itemnote, itemstore, itemversion, itemshow, itemlevel, itemuse, itemcontent, itemtypeid, itemusermanual, itemselltypeid, itemstt20, warning, itemform, itemlifespan, decisionnumber) " +
-                    " VALUES(@itemcode, @itembarcode, @itemname, @itemproperties, @itemtypename, @itemunit, @itemtag, @itemcountry, @itemcompany, @itemwrap, @itemnumber, @itemcanreturn, @itemquantity, @itemenable, @itemnote, @itemstore, @itemversion, @itemshow, @itemlevel, @itemuse, @itemcontent, @itemtypeid, @itemusermanual, @itemselltypeid, @itemstt20, @warning, @itemform, @itemlifespan, @decisionnumber) RETURNING itemid) " +
+                    "WITH rows AS (INSERT INTO tb_item(itemcode, itembarcode, itemname, itemproperties, itemtypename, itemunit, itemtag, itemcountry, itemcompany, itemwrap, itemnumber, itemcanreturn, itemquantity, itemenable, itemnote, itemstore, itemversion, itemshow, itemlevel, itemuse, itemcontent, itemtypeid, itemusermanual, itemselltypeid, itemstt20, itembidding, warning, itemform, itemlifespan, decisionnumber) " +
+                    " VALUES(@itemcode, @itembarcode, @itemname, @itemproperties, @itemtypename, @itemunit, @itemtag, @itemcountry, @itemcompany, @itemwrap, @itemnumber, @itemcanreturn, @itemquantity, @itemenable, @itemnote, @itemstore, @itemversion, @itemshow, @itemlevel, @itemuse, @itemcontent, @itemtypeid, @itemusermanual, @itemselltypeid, @itemstt20, @itembidding, @warning, @itemform, @itemlifespan, @decisionnumber) RETURNING itemid) " +
                         "INSERT INTO tb_itemprice(itemid, itemprice) " +
                         "SELECT itemid, @itemprice as itemprice FROM (SELECT itemid FROM rows) as xara;";
 
@@ -369,8 +369,8 @@ namespace medicine.DataContext {
         public static int insertwithoutprice(tb_item _Item) {
             using (NpgsqlConnection con = new NpgsqlConnection($"Host={Application.Current.Properties["Host"]};Port={Application.Current.Properties["Port"]};Database={Application.Current.Properties["Database"]};User Id={Application.Current.Properties["UserId"]};Password={Application.Current.Properties["Password"]};Pooling=false")) {
                 string InsertQuery =
-                    "INSERT INTO tb_item(itemcode, itembarcode, itemname, itemproperties, itemtypename, itemunit, itemtag, itemcountry, itemcompany, itemwrap, itemnumber, itemcanreturn, itemquantity, itemenable, itemnote, itemstore, itemversion, itemshow, itemlevel, itemuse, itemcontent, itemtypeid, itemusermanual, itemselltypeid, itemstt20, warning, itemform, itemlifespan, decisionnumber) " +
-                    " VALUES(@itemcode, @itembarcode, @itemname, @itemproperties, @itemtypename, @itemunit, @itemtag, @itemcountry, @itemcompany, @itemwrap, @itemnumber, @itemcanreturn, @itemquantity, @itemenable, @itemnote, @itemstore, @itemversion, @itemshow, @itemlevel, @itemuse, @itemcontent, @itemtypeid, @itemusermanual, @itemselltypeid, @itemstt20, @warning, @itemform, @itemlifespan, @decisionnumber) RETURNING itemid;";
+                    "INSERT INTO tb_item(itemcode, itembarcode, itemname, itemproperties, itemtypename, itemunit, itemtag, itemcountry, itemcompany, itemwrap, itemnumber, itemcanreturn, itemquantity, itemenable, itemnote, itemstore, itemversion, itemshow, itemlevel, itemuse, itemcontent, itemtypeid, itemusermanual, itemselltypeid, itemstt20, itembidding, warning, itemform, itemlifespan, decisionnumber) " +
+                    " VALUES(@itemcode, @itembarcode, @itemname, @itemproperties, @itemtypename, @itemunit, @itemtag, @itemcountry, @itemcompany, @itemwrap, @itemnumber, @itemcanreturn, @itemquantity, @itemenable, @itemnote, @itemstore, @itemversion, @itemshow, @itemlevel, @itemuse, @itemcontent, @itemtypeid, @itemusermanual, @itemselltypeid, @itemstt20, @itembidding, @warning, @itemform, @itemlifespan, @decisionnumber) RETURNING itemid;";
 
                 // Execute yields the affected-row count; the id from RETURNING is not read here.
                 return con.Execute(InsertQuery, _Item);

@@ -1,3 +1,4 @@
+using System;
 using System.Runtime.CompilerServices;
 using medicine.DataContext;
 using Dapper;
@@ -9,13 +10,13 @@ using Npgsql;
 namespace medicine.Resources
 {
     /// <summary>
-    /// Plain carrier with no change notification. Bill ids are int here while line ids are long.
+    /// Plain carrier with no change notification. Bill and line ids are Guids, as in the tables.
     /// </summary>
     public class billowner
     {
-        public int billid { get; set; }
-        public int bill_ownerid { get; set; }
-        public long billdetalid { get; set; }
-        public long billdetal_ownerid { get; set; }
+        public Guid billid { get; set; }
+        public Guid bill_ownerid { get; set; }
+        public Guid billdetalid { get; set; }
+        public Guid billdetal_ownerid { get; set; }
     }
 }

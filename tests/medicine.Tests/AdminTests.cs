@@ -194,6 +194,9 @@ namespace medicine.Tests
             var listed = tb_bill_kiemke.selectkiemke(1).Where(k => k.userid == user).ToList();
             Assert.Equal(new[] { kiemke.bill_kiemkeid, first.bill_kiemkeid }, listed.Where(k => k.dm_billstatusid == 1).Select(k => k.bill_kiemkeid));
             Assert.All(listed, k => Assert.Equal("Thủ kho", k.username));
+            // Paged: a limit of 1, and an offset of 1 without a limit.
+            int all = tb_bill_kiemke.selectkiemke(1).Count();
+            Assert.Equal((1, all - 1), (tb_bill_kiemke.selectkiemke(1, 0, 1).Count(), tb_bill_kiemke.selectkiemke(1, 1).Count()));
         }
 
         [Fact]

@@ -30,12 +30,15 @@ namespace medicine.Tests
                 cnn.Execute("INSERT INTO tb_itemselltype(itemselltypeid, itemselltypename) VALUES (@selltype, 'KÊ ĐƠN')", new { selltype });
                 cnn.Execute("INSERT INTO tb_item(itemcode, itemname, itemunit, itemselltypeid, itemenable) VALUES (@on, 'Bật', 'Hộp', @selltype, true), (@off, 'Tắt', 'Hộp', @selltype, false), (@nul, 'Chưa đặt', 'Hộp', @selltype, NULL)",
                     new { on = code + "on", off = code + "off", nul = code + "nul", selltype });
+                cnn.Execute("INSERT INTO tb_storedetal(sd_itemid, sd_itemremainingquantity) SELECT itemid, 5 FROM tb_item WHERE itemcode = @on", new { on = code + "on" });
             }
             var all = tb_item.getItems(-1).Where(x => x.itemcode.StartsWith(code)).ToList();
             Assert.Equal(3, all.Count);
             Assert.All(all, x => Assert.Equal("KÊ ĐƠN", x.itemselltypename));
             Assert.Equal(new[] { code + "on" }, tb_item.getItems(1).Where(x => x.itemcode.StartsWith(code)).Select(x => x.itemcode));
             Assert.Equal(2, tb_item.getItems(0).Count(x => x.itemcode.StartsWith(code)));
+            // 2: only items with stock left, once each.
+            Assert.Equal(new[] { code + "on" }, tb_item.getItems(2).Where(x => x.itemcode.StartsWith(code)).Select(x => x.itemcode));
             // The contract and tender imports look items up by id, with or without a price row.
             var on = all.Single(x => x.itemcode == code + "on");
             Assert.Equal("Bật", tb_item.getItemWithPrice(on.itemid).itemname);

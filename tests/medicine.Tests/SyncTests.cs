@@ -129,6 +129,17 @@ namespace medicine.Tests
         }
 
         [Fact]
+        public void GetOwnerID_GivesTheLinesOfTheBillsOfTheGivenOwners()
+        {
+            using var core = dcCore.Connect();
+            var owner = Guid.NewGuid();
+            var ids = AddBill(core, 1, Guid.NewGuid(), (100m, 1, Guid.Empty, Guid.Empty));
+            core.Execute("UPDATE tb_bill SET bill_ownerid = @owner WHERE billid = @id", new { owner, id = ids[0] });
+            var row = Assert.Single(tb_bill.getOwnerID(new[] { owner }));
+            Assert.Equal((ids[0], owner, ids[1]), (row.billid, row.bill_ownerid, row.billdetalid));
+        }
+
+        [Fact]
         public void DeleteBill_DropsTheGivenLines_RecomputingOrRemovingTheirBills()
         {
             using var sales = dcbanhang.Connect();
