@@ -5,6 +5,7 @@ using medicine.MVVM.Model;
 using medicine.MVVM.View;
 using medicine.Resources;
 using Microsoft.Win32;
+using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
@@ -211,9 +212,16 @@ namespace medicine.Dialog
                     {
                         tken = await einvoice.getToken();
                     }
-                    // The service response is shown but not checked, and the PDF download and the
-                    // line update below always run next.
-                    MessageBox.Show(await einvoice.sendHDDT(tken, iv));
+                    // The service response is shown; the PDF download and the line update below run
+                    // only when it issued the invoice (one result, no errors). On a refusal the token
+                    // is dropped, so the next try asks for a new one.
+                    string ketqua = await einvoice.sendHDDT(tken, iv);
+                    MessageBox.Show(ketqua);
+                    if (ketqua?.TrimStart().StartsWith("[") != true || JsonConvert.DeserializeObject<returnHDDT[]>(ketqua).Any(x => !String.IsNullOrEmpty(x.Errors)))
+                    {
+                        tken = "";
+                        return;
+                    }
                     byte[] bytes = null;
                     bytes = await einvoice.viewHDDT(tken, hotro.GuidToBase36(Bill.billid));
                     SaveFileDialog sv = new SaveFileDialog();
@@ -225,8 +233,9 @@ namespace medicine.Dialog
                         Process.Start(sv.FileName);
                     }
 
-                    // Lines are marked with the invoice key even if the user declines to save the
-                    // PDF. This is what makes the duplicate check above reject a second export.
+                    // Lines of an issued invoice are marked with its key even if the user declines
+                    // to save the PDF. This is what makes the duplicate check above reject a second
+                    // export.
                     MessageBox.Show($"Đã update {tb_billdetal.updateBilldetalInvoice(Bill.billid, hotro.GuidToBase36(Bill.billid))}");
                 },
             arg => Bill != null);

@@ -109,7 +109,7 @@ namespace medicine.Dialog
                 }
                 else
                 {
-                    storedetalShows = storedetals.Where(x => x.filter(value));
+                    storedetalShows = storedetals?.Where(x => x.filter(value));
                 }
             }
         }
@@ -142,7 +142,7 @@ namespace medicine.Dialog
                         MessageBox.Show("Lỗi");
                     }
                 },
-                    arg => (storedetalNhaps.Any() && warehousechuyen != null));
+                    arg => (storedetalNhaps != null && storedetalNhaps.Any() && warehousechuyen != null));
             }
         }
 

@@ -73,8 +73,8 @@ namespace medicine.Dialog
             get => new RelayCommand(obj =>
             {
                 // Lists the lines of the selected confirmation, joined to their bill and bill line
-                // and keyed by debtconfirmationinfoid. debtconfirmation must be set, because its
-                // id is read when the command runs.
+                // and keyed by debtconfirmationinfoid. It is enabled only once a confirmation is
+                // selected, because its id is read when the command runs.
                 PersonsViewModel Vmsupplier = new PersonsViewModel(new ColumnDescriptor[]
                 {
                     new ColumnDescriptor(){HeaderText="ID",DisplayMember="debtconfirmationinfoid"},
@@ -99,7 +99,7 @@ namespace medicine.Dialog
                 }, arg => Vmsupplier.getSelecteds().Length == 1);
                 Vmsupplier.init();
             },
-            arg => true);
+            arg => debtconfirmation != null);
         }
         public ICommand CommandAddDebtCF
         {

@@ -38,7 +38,8 @@ namespace medicine.Dialog
             get => new RelayCommand(obj =>
             {
                 // kiemke is replaced right away with the current account and status 1, before any
-                // date is confirmed.
+                // date is confirmed; a dialog closed without a date puts the previous one back.
+                var kiemkecu = kiemke;
                 kiemke = new tb_bill_kiemke()
                 {
                     userid = Account.accountid,
@@ -64,6 +65,7 @@ namespace medicine.Dialog
                     kiemke.bill_kiemkeid = tb_bill_kiemke.insertKiemke(kiemke).bill_kiemkeid;
                     kiemkes = tb_bill_kiemke.selectkiemke(1);
                 }
+                else kiemke = kiemkecu;
             },
             arg => true);
         }

@@ -522,7 +522,7 @@ namespace medicine.Dialog
                 SetProperty(ref _payall, value);
                 if (value)
                 {
-                    bill.bill_paid = bill.billtotalamountvat;
+                    bill.bill_paid = bill.billtotalamount;
                     foreach (var billdetal in billdetals)
                     {
                         billdetal.billdetalpayed = true;
@@ -873,9 +873,10 @@ namespace medicine.Dialog
         {
             get => new RelayCommand(obj =>
             {
-                // Toggles the line's paid flag and then reruns the total calculation, because the
-                // collection itself does not change.
+                // Toggles the line's paid flag and paid amount, then reruns the total calculation,
+                // because the collection itself does not change.
                 selectedItem.billdetalpayed = !selectedItem.billdetalpayed;
+                selectedItem.billdetal_paid = selectedItem.billdetalpayed ? selectedItem.billdetalitemtotalamount : 0;
                 Billdetals_CollectionChanged(null, null);
             }, arg =>
             {
@@ -1055,6 +1056,7 @@ namespace medicine.Dialog
                         billdetail.billdetalitemcode = itemFind.itemcode;
                         billdetail.billdetalitemname = itemFind.itemname;
                         billdetail.billdetalitemunit = itemFind.itemunit;
+                        billdetail.bd_canpay = itemFind.itemselltypeid == 1;
                         billdetail.sd_itemregistrationnumber =Excel.getCellString(rowd, sd_itemregistrationnumber);
                         if(string.IsNullOrWhiteSpace(billdetail.sd_itemregistrationnumber))
                         {
@@ -1067,7 +1069,7 @@ namespace medicine.Dialog
                             return;
                         }
                         billdetail.sd_itemexpiry = dt;
-                        billdetail.billdetalitemprice = (decimal)Excel.getCellNumber(rowd, linkcode);
+                        billdetail.billdetalitemprice = (decimal)Excel.getCellNumber(rowd, itemprice);
                         billdetail.billdetalitempricevat = (decimal)Excel.getCellNumber(rowd, itemprice);
                         if (billdetail.billdetalitempricevat<=0)
                         {

@@ -93,15 +93,15 @@ namespace medicine.Dialog
             get => _priceString;
             set
             {
-                // Blank text sets price to 0. Text that does not parse as a decimal clears the
-                // stored string and leaves price at its previous value.
+                // Blank text, or text that does not parse as a decimal, sets price to 0, which
+                // keeps the add disabled.
                 SetProperty(ref _priceString, value);
                 if (!string.IsNullOrWhiteSpace(value))
                 {
                     if (decimal.TryParse(value, out decimal v))
                         price = v;
                     else
-                        _priceString = "";
+                        price = 0;
                 }
                 else price = 0;
             }

@@ -82,9 +82,9 @@ namespace medicine.Dialog
                         FileName = Report.reportfilename
                     };
                     // The filter comes from the stored extension. For example, "template.xlsx"
-                    // gives "XLSX Files|*.xlsx".
+                    // gives "XLSX Files|*.xlsx"; a name without one offers all files.
                     string ext = Path.GetExtension(Report.reportfilename);
-                    fi.Filter = ext.Substring(1).ToUpper() + " Files|*" + ext;
+                    fi.Filter = string.IsNullOrEmpty(ext) ? "All Files|*.*" : ext.Substring(1).ToUpper() + " Files|*" + ext;
                     if (fi.ShowDialog().Value)
                     {
                         File.WriteAllBytes(fi.FileName, Report.reportvalue);

@@ -344,9 +344,9 @@ namespace medicine.Dialog
                             // has no separate tax.
                             bill.billtotalamount = sotien;
                             bill.billtotalamountvat = sotien;
-                            // Cast to int drops the fraction and overflows past int range, so the
-                            // words cover only the whole part of amounts that fit.
-                            string amwords = Money.AmountInWords((int)bill.billtotalamount);
+                            // Cast to long drops the fraction, so the words cover only the whole
+                            // part of the amount.
+                            string amwords = Money.AmountInWords((long)bill.billtotalamount);
                             bill.billtotalamountinwords = amwords;
                             bill.billtotalamountinwordsshow = amwords;
                             // Type 6 marks a discount payment and type 5 an ordinary payment.

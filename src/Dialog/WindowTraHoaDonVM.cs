@@ -137,10 +137,10 @@ namespace medicine.Dialog
 
                     // Only rows with a return quantity above 0 are sent, and each row is changed
                     // in place. itemremainingquantity is the paid amount over the unit price, e.g.
-                    // 30000 / 10000 = 3. A price of 0 throws DivideByZeroException.
+                    // 30000 / 10000 = 3. A line at price 0 keeps its remaining quantity.
                     bill.billdetals = billdetals.Where(x => x.billdetalreturnitemquantity > 0).Select(x =>
                     {
-                        x.itemremainingquantity = (double)(x.billdetal_paid / x.billdetalitemprice);
+                        if (x.billdetalitemprice != 0) x.itemremainingquantity = (double)(x.billdetal_paid / x.billdetalitemprice);
                         return x;
                     }).ToList();
                     tb_bill.insertBillTrahang(bill);

@@ -135,6 +135,16 @@ namespace medicine.Tests
         }
 
         [Fact]
+        public void DebtCloseOffLines_OpenOnlyForAChosenCloseOff()
+        {
+            // WindowDebtConfirmation's "Xem công nợ" reads the id of the close-off chosen in the list.
+            var vm = new Dialog.WindowDebtConfirmationVM();
+            Assert.False(vm.CommandXuatCongNo.CanExecute(null));
+            vm.debtconfirmation = new tb_debtconfirmation();
+            Assert.True(vm.CommandXuatCongNo.CanExecute(null));
+        }
+
+        [Fact]
         public void SuppliersAndRepresentatives_AreFoundByTextCodeOrId()
         {
             string code = "T" + Guid.NewGuid().ToString("N").Substring(0, 8);
